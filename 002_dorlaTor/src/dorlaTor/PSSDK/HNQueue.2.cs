@@ -1,0 +1,402 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+using dorlaTor.PSSDK;
+
+namespace dorlaTor.PSSDK
+{
+    /// <summary>
+    /// Component wrapper over a native packet queue with worker threads. Events are raised on the
+    /// native threads, not on the UI thread.
+    /// </summary>
+    public class HNQueue : Component
+    {
+        /// <summary>
+        /// Native queue handle. A non-null value means it is owned here and is destroyed once in
+        /// BaseConstructorQueue.
+        /// </summary>
+        private unsafe void* hQue;
+        
+        public event OnThreadBeginEventHandler OnThreadBegin;
+        public event OnThreadEndEventHandler OnThreadEnd;
+        public event OnPacketReceiveEventHandler OnPacketReceive;
+        public event OnPacketsReceiveEventHandler OnPacketsReceive;
+        public event OnDeleteItemsEventHandler OnDeleteItems;
+
+        private delegate void CallBackOnThreadBegin(System.IntPtr Param, ref System.IntPtr ThParam);
+        /// <summary>
+        /// Each pf field keeps its callback delegate referenced so the garbage collector does not
+        /// collect it while native code may still call it.
+        /// </summary>
+        private CallBackOnThreadBegin pfOnThreadBegin = null;
+        private delegate void CallBackOnThreadEnd(System.IntPtr Param, System.IntPtr ThParam);
+        private CallBackOnThreadEnd pfOnThreadEnd = null;
+        private delegate void CallBackOnPacketReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hPacket, System.IntPtr pPacketData, UInt32 IncPacketSize);
+        private CallBackOnPacketReceive pfOnPacketReceive = null;
+        private delegate void CallBackOnPacketsReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hPackets, UInt32 Count);
+        private CallBackOnPacketsReceive pfOnPacketsReceive = null;
+        private delegate void CallBackOnDeleteItems(System.IntPtr Param);
+        private CallBackOnDeleteItems pfOnDeleteItems = null;
+        
+        /// <summary>
+        /// ThParam is passed by ref so a handler can set per-thread state. The later events for
+        /// that thread then receive that value.
+        /// </summary>
+        public void raise_OnThreadBegin(Object sender, ref System.IntPtr ThParam)
+        {
+            if (this.OnThreadBegin != null)
+                this.OnThreadBegin(sender, ref ThParam);
+        }
+        
+        public void raise_OnThreadEnd(Object sender, System.IntPtr ThParam)
+        {
+            if (this.OnThreadEnd != null)
+                this.OnThreadEnd(sender, ThParam);
+        }
+
+        /// <summary>
+        /// hPacket and pPacketData are native pointers that are valid only during the callback,
+        /// unless the queue's item rules say otherwise.
+        /// </summary>
+        public void raise_OnPacketReceive(Object sender, System.IntPtr ThParam, System.IntPtr hPacket, System.IntPtr pPacketData, UInt32 IncPacketSize)
+        {
+            if (this.OnPacketReceive != null)
+                this.OnPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
+        }
+
+        public void raise_OnPacketsReceive(Object sender, System.IntPtr ThParam, System.IntPtr hPackets, UInt32 Count)
+        {
+            if (this.OnPacketsReceive != null)
+                this.OnPacketsReceive(sender, ThParam, hPackets, Count);
+        }
+
+        public void raise_OnDeleteItems(Object sender)
+        {
+            if (this.OnDeleteItems != null)
+                this.OnDeleteItems(sender);
+        }
+        
+        private System.ComponentModel.Container components;
+
+        /// <summary>
+        /// Teardown despite its name. It unhooks all five callbacks first so worker threads cannot
+        /// reach managed delegates while QueDestroy runs.
+        /// </summary>
+        private unsafe void BaseConstructorQueue()
+        {
+            if (components != null)
+                ((System.IDisposable)(this.components)).Dispose();
+
+            if (hQue != null)
+            {
+                Module1.QueSetOnThreadBegin(hQue, System.IntPtr.Zero, 0);
+                Module1.QueSetOnThreadEnd(hQue, System.IntPtr.Zero, 0);
+                Module1.QueSetOnPacketRecv(hQue, System.IntPtr.Zero, 0);
+                Module1.QueSetOnPacketsRecv(hQue, System.IntPtr.Zero, 0);
+                Module1.QueSetOnDeleteItems(hQue, System.IntPtr.Zero, 0);
+                
+                Module1.QueDestroy(hQue);
+                // Nulling the handle makes repeated disposal skip the destroy and makes IsValid
+                // report false.
+                hQue = null;
+            }
+        }
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+        }
+
+        [Browsable(false)]
+        public unsafe bool IsValid
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                bool rv;
+
+                rv = (hQue != null);
+
+                return rv;
+            }
+        }
+
+        [Browsable(false)]
+        public unsafe IntPtr Handle
+        {
+            get
+            {   
+                IntPtr rv;
+
+                rv = (IntPtr)hQue;
+
+                return rv;
+            }
+        }
+
+        /// <summary>
+        /// Item capacity and size take effect through AllocItems, so set them before allocating.
+        /// </summary>
+        public unsafe UInt32 ItemsCount
+        {
+            get
+            {
+                UInt32 rv;
+
+                rv = Module1.QueGetItemsCount(hQue);
+
+                return rv;
+            }
+            set
+            {
+                Module1.QueSetItemsCount(hQue, value);
+            }
+        }
+
+        public unsafe UInt32 MaxPacketSize
+        {
+            get
+            {
+                UInt32 rv;
+
+                rv = Module1.QueGetMaxPacketSize(hQue);
+
+                return rv;
+            }
+            set
+            {
+                Module1.QueSetMaxPacketSize(hQue, value);
+            }
+        }
+
+        [Browsable(false)]
+        public unsafe UInt64 AllocatedSize
+        {
+            get 
+            {
+                UInt64 rv;
+
+                rv = Module1.QueGetAllocatedSize(hQue);
+
+                return rv;
+            }
+        }
+
+        [Browsable(false)]
+        public unsafe UInt32 FreeCount
+        {
+            get 
+            {
+                UInt32 rv;
+
+                rv = Module1.QueGetFreeCount(hQue);
+
+                return rv;
+            }
+        }
+
+        [Browsable(false)]
+        public unsafe UInt32 FullCount
+        {
+            get 
+            {
+                UInt32 rv;
+
+                rv = Module1.QueGetFullCount(hQue);
+
+                return rv;
+            }
+        }
+
+        public unsafe bool OrderingById
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                bool rv;
+
+                rv = (Module1.QueGetOrderingById(hQue) != 0);
+
+                return rv;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                Module1.QueSetOrderingById(hQue, (value ? 1 : 0));
+            }
+        }
+
+        public unsafe bool ReceiveManyAtOnce
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                bool rv;
+
+                rv = (Module1.QueGetReceiveManyAtOnce(hQue) != 0);
+
+                return rv;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                Module1.QueSetReceiveManyAtOnce(hQue, (value ? 1 : 0));
+            }
+        }
+
+        public unsafe PSSDKRES AllocItems()
+        {
+            PSSDKRES rv;
+            
+            rv = (PSSDKRES)Module1.QueAllocItems(hQue);
+
+            return rv;
+        }
+
+        public unsafe PSSDKRES FreeItems()
+        {
+            PSSDKRES rv;
+            
+            rv = (PSSDKRES)Module1.QueFreeItems(hQue);
+
+            return rv;
+        }
+
+        public unsafe PSSDKRES Start()
+        {
+            PSSDKRES rv;
+
+            rv = (PSSDKRES)Module1.QueStart(hQue);
+
+            return rv;
+        }
+
+        public unsafe PSSDKRES Stop()
+        {
+            PSSDKRES rv;                
+            
+            rv = (PSSDKRES)Module1.QueStop(hQue);
+
+            return rv;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool IsStarted()
+        {
+            bool rv;
+
+            rv = (Module1.QueIsStarted(hQue) != 0);
+
+            return rv;
+        }
+
+        /// <summary>
+        /// A negative Milliseconds is cast to UInt32, so -1 becomes 0xFFFFFFFF. The result is a
+        /// native item pointer, and IntPtr.Zero is returned when none is available.
+        /// </summary>
+        public unsafe IntPtr Get_FreeItem(int Milliseconds)
+        {
+            IntPtr rv;
+            
+            rv = (IntPtr)Module1.QueGetFreeItem(hQue, (UInt32)Milliseconds);
+
+            return rv;
+        }
+
+        /// <summary>
+        /// Hands an item back to the native queue. hPacket should be a pointer previously returned
+        /// by Get_FreeItem.
+        /// </summary>
+        public unsafe void Return_FreeItem(IntPtr hPacket)
+        {   
+            Module1.QueReturnFreeItem(this.hQue, hPacket.ToPointer());
+        }
+
+        public unsafe IntPtr Get_FullItem(int Milliseconds)
+        {
+            IntPtr rv;
+            
+            rv = (IntPtr)Module1.QueGetFullItem(hQue, (UInt32)Milliseconds);
+
+            return rv;
+        }
+
+        /// <summary>
+        /// Pairs with Get_FullItem. Each full item taken should be returned through this method.
+        /// </summary>
+        public unsafe void Return_FullItem(IntPtr hPacket)
+        {
+            Module1.QueReturnFullItem(this.hQue, hPacket.ToPointer());
+        }
+
+        /// <summary>
+        /// Releases a thread blocked in Get_FreeItem, which is useful before Stop or Dispose.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool UnblockWaitFree()
+        {
+            bool rv;
+
+            rv = (Module1.QueUnblockWaitFree(hQue) != 0);
+
+            return rv;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool UnblockWaitFull()
+        {
+            bool rv;
+            
+            rv = (Module1.QueUnblockWaitFull(hQue) != 0);
+
+            return rv;
+        }
+
+        private void DoOnThreadBegin(System.IntPtr Param, ref System.IntPtr ThParam)
+        {
+            this.raise_OnThreadBegin(this, ref ThParam);
+        }
+
+        private void DoOnThreadEnd(System.IntPtr Param, System.IntPtr ThParam)
+        {
+            this.raise_OnThreadEnd(this, ThParam);
+        }
+
+        private void DoOnPacketReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hPacket, System.IntPtr pPacketData, UInt32 IncPacketSize)
+        {
+            this.raise_OnPacketReceive(this, ThParam, hPacket, pPacketData, IncPacketSize);
+        }
+
+        private void DoOnPacketsReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hPackets, UInt32 Count)
+        {
+            this.raise_OnPacketsReceive(this, ThParam, hPackets, Count);
+        }
+
+        private void DoOnDeleteItems(System.IntPtr Param)
+        {
+            this.raise_OnDeleteItems(this);
+        }
+
+        /// <summary>
+        /// Native resources are released only on the disposing path. The finalizer path calls only
+        /// the base class.
+        /// </summary>
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {
+                    BaseConstructorQueue();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+                base.Dispose(false);
+        }
+    }
+}

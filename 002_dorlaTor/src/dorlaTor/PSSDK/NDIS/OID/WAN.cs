@@ -1,0 +1,26 @@
+namespace dorlaTor.PSSDK.NDIS.OID
+{
+   /// <summary>
+   /// No base type is given, so this is int. Every value stays below 0x80000000, so a cast to uint
+   /// keeps it unchanged.
+   /// </summary>
+   public enum WAN
+   {
+      OID_WAN_GET_STATS_INFO = 0x0401020E,
+      OID_WAN_SET_COMP_INFO = 0x0401020D,
+      OID_WAN_GET_COMP_INFO = 0x0401020C,
+      OID_WAN_SET_BRIDGE_INFO = 0x0401020B,
+      OID_WAN_GET_BRIDGE_INFO = 0x0401020A,
+      OID_WAN_PROTOCOL_CAPS = 0x0401010B,
+      OID_WAN_LINE_COUNT = 0x0401010A,
+      OID_WAN_GET_LINK_INFO = 0x04010109,
+      OID_WAN_SET_LINK_INFO = 0x04010108,
+      OID_WAN_GET_INFO = 0x04010107,
+      OID_WAN_HEADER_FORMAT = 0x04010106,
+      OID_WAN_MEDIUM_SUBTYPE = 0x04010105,
+      OID_WAN_PROTOCOL_TYPE = 0x04010104,
+      OID_WAN_QUALITY_OF_SERVICE = 0x04010103,
+      OID_WAN_CURRENT_ADDRESS = 0x04010102,
+      OID_WAN_PERMANENT_ADDRESS = 0x04010101
+   }
+}
