@@ -6,77 +6,6 @@ using dorlaTor.PSSDK.NDIS;
 
 namespace dorlaTor.PSSDK
 {
-	#region HNNetAdapterStateChange enumeration
-	/// <summary>
-	/// The enumeration of NDIS states of filtering service
-	/// </summary>
-	public enum HNNetAdapterStateChange :int
-	{
-		/// <summary>
-		/// Filtering service is re-connected
-		/// </summary>
-		nasReset                = 0x00000000,
-		/// <summary>
-		/// Filtering service attached to the adapter
-		/// </summary>
-		nasOpen                 = 0x00000001,
-		/// <summary>
-		/// Filtering service is disconnected from the adapter
-		/// </summary>
-		nasClose                = 0x00000002,
-		/// <summary>
-		/// Filtering service is able to work
-		/// </summary>
-		nasStart                = 0x00000003,
-		/// <summary>
-		/// Filtering service is forced to stop
-		/// </summary>
-		nasStop                 = 0x00000004,
-	};
-	#endregion
-
-	#region HNMacFilter enumeration
-	/// <summary>
-	/// The enumeration of supported MAC filters
-	/// </summary>
-	public enum HNMacFilter
-	{
-		/// <summary>
-		/// Only packets of the adapter promiscuous mode are processed
-		/// </summary>
-		nmfOff                  = 0,
-		/// <summary>
-		/// Only packets sent directly to adapter multicast address and "multicast all" packets are processed
-		/// </summary>
-		nmfMulticast,
-		/// <summary>
-		/// Only broadcast (with broadcast MAC address) packets are processed
-		/// </summary>
-		nmfBroadcast,
-		/// <summary>
-		/// All packets arrived to work with lower NDIS protocol driver are processed
-		/// </summary>
-		nmfAll
-	};
-	#endregion
-
-	#region HNStatisticsType
-	/// <summary>
-	/// The enumeration of statistics types
-	/// </summary>
-	public enum HNStatisticsType :int
-	{
-		/// <summary>
-		/// Adapter statistics
-		/// </summary>
-		nstAdapter=0,
-		/// <summary>
-		/// User statistics
-		/// </summary>
-		nstUser    =1
-	}
-	#endregion
-
 	/// <summary>
 	/// The HNAdapter class implements .NET interface to PSDK adapter object.
 	/// </summary>
@@ -348,7 +277,7 @@ namespace dorlaTor.PSSDK
 		{
 			set 
 			{
-				// The enum value is passed as its int value, 0 to 3.
+				// The enum value is passed as its int value, one of the HNMacFilter bits (0 to 8).
 				AdpSetMacFilter(hAdp, (int)value);
 			}
 			get 
@@ -929,8 +858,8 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// The raw int is cast without checking, so a value outside 0 to 4 reaches handlers as an
-		/// unnamed enum value.
+		/// The raw int is cast without checking, so a value that is no single HNNetAdapterStateChange bit
+		/// reaches handlers as an unnamed enum value.
 		/// </summary>
 		private void DoOnStateChange(IntPtr Param, int State)
 		{

@@ -4,14 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace dorlaTor.PSSDK
 {
-	public delegate void OnSessionCreateEventHandler(object sender, System.IntPtr hTcpSession, ref bool Need);
-	public delegate void OnSessionConnectEventHandler(object sender, System.IntPtr hTcpSession);
-	public delegate void OnClientDataEventHandler(object sender, System.IntPtr hTcpSession, System.IntPtr hPacket, System.IntPtr pData, uint DataSize);
-	public delegate void OnServerDataEventHandler(object sender, System.IntPtr hTcpSession, System.IntPtr hPacket, System.IntPtr pData, uint DataSize);
-	public delegate void OnSessionCloseEventHandler(object sender, System.IntPtr hTcpSession, ref bool Need);
-	public delegate void OnSessionDeleteEventHandler(object sender, System.IntPtr hTcpSession);
-	public delegate void OnPacketReturnEventHandler(object sender, System.IntPtr hPacket, HNTcpReturnReason Reason);
-
 	public partial class HNTCPManager : System.ComponentModel.Component
 	{
 	#region Lib DLL
