@@ -391,10 +391,12 @@ EXPORT unsigned MgrUnloadProtocolNtDriver(void)
 #define STR_GET(fn, field) \
 	EXPORT const char *fn(void *h) { return h ? CFG(h)->field.a : NULL; } \
 	EXPORT const uint16_t *fn##W(void *h) { return h ? CFG(h)->field.w : NULL; }
-#define LIST_GET(fn, fncount, list) \
-	EXPORT int fncount(void *h) { return h ? CFG(h)->list.n : 0; } \
+#define LIST_ITEM(fn, list) \
 	EXPORT const char *fn(void *h, int i) { return h && i >= 0 && i < CFG(h)->list.n ? CFG(h)->list.s[i].a : NULL; } \
 	EXPORT const uint16_t *fn##W(void *h, int i) { return h && i >= 0 && i < CFG(h)->list.n ? CFG(h)->list.s[i].w : NULL; }
+#define LIST_GET(fn, fncount, list) \
+	EXPORT int fncount(void *h) { return h ? CFG(h)->list.n : 0; } \
+	LIST_ITEM(fn, list)
 #define NUM_GET(fn, expr, none) \
 	EXPORT int fn(void *h) { return h ? (int)(expr) : (none); }
 
@@ -414,8 +416,7 @@ NUM_GET(AdpCfgGetDhcpState, 0, 0)
 NUM_GET(AdpCfgGetIpDhcpCount, 0, 0)
 
 /* Subnet masks go with the addresses, so IpCount bounds them too. */
-EXPORT const char *AdpCfgGetSubnetMask(void *h, int i) { return h && i >= 0 && i < CFG(h)->mask.n ? CFG(h)->mask.s[i].a : NULL; }
-EXPORT const uint16_t *AdpCfgGetSubnetMaskW(void *h, int i) { return h && i >= 0 && i < CFG(h)->mask.n ? CFG(h)->mask.s[i].w : NULL; }
+LIST_ITEM(AdpCfgGetSubnetMask, mask)
 EXPORT const char *AdpCfgGetIpDhcp(void *h, int i) { return NULL; }
 EXPORT const uint16_t *AdpCfgGetIpDhcpW(void *h, int i) { return NULL; }
 
