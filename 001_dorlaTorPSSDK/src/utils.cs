@@ -157,7 +157,7 @@ namespace dorlaTor.PSSDK
 	/* BPF_ALU	{BPF_ADD, BPF_SUB, BPF_MUL, BPF_DIV, BPF_OR, BPF_AND, BPF_LSH, BPF_RSH, BPF_NEG} [BPF_X|BPF_K] */
 	/*		A<<k		                                                         	      */
 
-	/* RET		BPF_RET		A=rslt (jt 0 - filter pass, > 0 - filter cut packet) */
+	/* RET		BPF_RET		A=rslt (0 - filter rejects the packet, > 0 - filter passes it) */
 
 	/* MISC		{BPF_TAX, BPF_TXA}, BPF_HTON{L,S} */
 

@@ -46,6 +46,26 @@ void pstr_set(pstr *s, const char *u)
 	s->w[j] = 0;
 }
 
+/* UTF-16 to UTF-8, the reverse of pstr_set */
+char *utf8_of(const uint16_t *w)
+{
+	size_t n = 0, j = 0;
+	while (w && w[n]) n++;
+	char *u = malloc(n * 3 + 1);
+	for (size_t i = 0; i < n; i++) {
+		uint32_t c = w[i];
+		if (c >= 0xD800 && c < 0xDC00 && i + 1 < n) c = 0x10000 + ((c - 0xD800) << 10) + (w[++i] - 0xDC00);
+		if (c < 0x80) u[j++] = c;
+		else {
+			int more = c >= 0x10000 ? 3 : c >= 0x800 ? 2 : 1;
+			u[j++] = (char)((0xFF00 >> (more + 1)) | (c >> (6 * more)));
+			while (more--) u[j++] = 0x80 | ((c >> (6 * more)) & 0x3F);
+		}
+	}
+	u[j] = 0;
+	return u;
+}
+
 typedef struct { int n; pstr s[MAXA]; } plist;
 
 typedef struct cfg {
