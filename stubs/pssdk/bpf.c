@@ -410,6 +410,12 @@ static int target(asm_t *a, int cond, uint8_t *off, uint32_t *k)
 	return a->nfixes++, 1;
 }
 
+/* A name where this instruction takes none: a register (a or x) it can't use, or no register at all */
+static int not_here(asm_t *a, const char *id, const char *at)
+{
+	return fail(a, strlen(id) == 1 && strchr("axAX", id[0]) ? HNERR_BPF_BAD_CMD_FMT : HNERR_BPF_BAD_REG, at);
+}
+
 /* The operand of an instruction taking #k or x (or a, for ret) */
 static int operand(asm_t *a, char reg, uint16_t *src, uint32_t *k)
 {
@@ -419,7 +425,7 @@ static int operand(asm_t *a, char reg, uint16_t *src, uint32_t *k)
 	if (peek(a, '#')) { *src = K; return value(a, k); }
 	if (!ident(a, id)) return a->code ? 0 : fail(a, HNERR_BPF_BAD_CMD_FMT, b);
 	if (tolower((unsigned char)id[0]) == reg && !id[1]) { *src = reg == 'a' ? A : X; return 1; }
-	return fail(a, strlen(id) == 1 && strchr("axAX", id[0]) ? HNERR_BPF_BAD_CMD_FMT : HNERR_BPF_BAD_REG, b);
+	return not_here(a, id, b);
 }
 
 /* 4*([k]&0xf) once "4" is read */
@@ -451,7 +457,7 @@ static int load_op(asm_t *a, int cls, char size, const char *mn)
 	} else if (ident(a, id)) {
 		if (!strcasecmp(id, "len")) mode = LEN;
 		else if (!strcmp(id, "M")) { if (!mem(a, &k)) return 0; mode = MEM; }
-		else return fail(a, strlen(id) == 1 && strchr("axAX", id[0]) ? HNERR_BPF_BAD_CMD_FMT : HNERR_BPF_BAD_REG, b);
+		else return not_here(a, id, b);
 	} else if (a->code) return 0;
 	else if (*a->s == '4' && !isalnum((unsigned char)a->s[1])) {
 		a->s++;
