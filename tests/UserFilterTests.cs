@@ -28,8 +28,8 @@ namespace dorlaTor.PSSDK.Tests
 			Add(0x06, 0, 0, 0);			// ret #0
 		}
 
-		const string Defines = "#define ETHERTYPE_IP 0x800\n#define PROTO_UDP 17 // udp\n#define DNS 53\n";
-		const string DnsAsm = @"; DNS over IPv4 and UDP
+		internal const string Defines = "#define ETHERTYPE_IP 0x800\n#define PROTO_UDP 17 // udp\n#define DNS 53\n";
+		internal const string DnsAsm = @"; DNS over IPv4 and UDP
 	ldh [12]
 	jeq #ETHERTYPE_IP, ip, drop
 ip:	ldb [23]

@@ -121,7 +121,7 @@ namespace dorlaTor.PSSDK
 		private delegate void CallBackOnPacketReceive( IntPtr Param, IntPtr ThParam,
 		                                               IntPtr hPacket, IntPtr pPacketData, uint IncPacketSize );
    
-		private delegate void CallBackOnPacketsReceive( IntPtr Param, IntPtr ThParam, IntPtr[] hPackets, uint Count );
+		private delegate void CallBackOnPacketsReceive( IntPtr Param, IntPtr ThParam, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 3)] IntPtr[] hPackets, uint Count );
 
 		private delegate void CallBackOnThreadBegin( IntPtr Param, ref IntPtr ThParam );
 

@@ -209,10 +209,15 @@ static uint32_t run(const insn_t *f, int n, const uint8_t *p, uint32_t len, uint
 	return 0;
 }
 
+uint32_t bpf_filter(void *h, const uint8_t *p, uint32_t len, uint32_t *mark)
+{
+	return run(FTR(h)->prog, FTR(h)->n, p, len, mark);
+}
+
 EXPORT int BpfCheckPacket(void *h, const uint8_t *p, int size)
 {
 	if (!h || !p || size < 0) return 0;
-	return (int)run(FTR(h)->prog, FTR(h)->n, p, size, NULL);
+	return (int)bpf_filter(h, p, size, NULL);
 }
 
 /* Storage: a 4-byte count, then 8 bytes an instruction (code, jt, jf, k) */

@@ -108,7 +108,7 @@ static int plist_differ(const plist *a, const plist *b)
 	return 0;
 }
 
-static int read_sys(const char *ifname, const char *attr, char *buf, size_t size)
+int read_sys(const char *ifname, const char *attr, char *buf, size_t size)
 {
 	char path[256];
 	FILE *f;
@@ -389,6 +389,7 @@ static int install(int *installed, int on)
 	if (*installed == on) r = on ? HNERR_DRIVER_WAS_INSTALLATED : HNERR_UNINSTALL_DRIVER;
 	else { *installed = on; r = HNERR_OK; }
 	pthread_mutex_unlock(&g_lock);
+	if (r == HNERR_OK && installed == &g_protocol_installed) adp_driver_state(on);
 	return r;
 }
 

@@ -5,6 +5,7 @@
 #ifndef PSSDK_H
 #define PSSDK_H
 
+#include <stddef.h>
 #include <stdint.h>
 
 #define EXPORT __attribute__((visibility("default")))
@@ -15,8 +16,15 @@ enum {
 	HNERR_CONFIG_NOT_DEFINED		= 0x02,
 	HNERR_ADDR_ERR					= 0x04,
 	HNERR_SIZE_ERR					= 0x05,
+	HNERR_COUNT_ERR					= 0x06,
+	HNERR_DRIVER_NOT_LOADED			= 0x07,
 	HNERR_CONTROL_NOT_OPENED		= 0x08,
+	HNERR_ADAPTER_NOT_OPENED		= 0x09,
+	HNERR_ADAPTER_ALREADY_OPENED	= 0x0A,
+	HNERR_ADAPTER_REQ_ERR			= 0x0C,
+	HNERR_ADAPTER_THREAD_COUNT		= 0x10,
 	HNERR_INVALID_HANDLE			= 0x12,
+	HNERR_THREAD_ERR				= 0x15,
 	HNERR_UNINSTALL_DRIVER			= 0x18,
 	HNERR_DRIVER_WAS_INSTALLATED	= 0x19,
 	HNERR_UNLOAD_DRIVER				= 0x1A,
@@ -25,6 +33,7 @@ enum {
 	HNERR_WORK_MEM					= 0x66,
 	HNERR_JMP_TO_LONG				= 0x67,
 	HNERR_WRONG_INSTRUCTION			= 0x68,
+	HNERR_WRONG_PARAMETER			= 0x69,
 	HNERR_NO_PROGRAMM				= 0x6A,
 	HNERR_LOAD_FILE_ERROR			= 0x6B,
 	HNERR_SAVE_FILE_ERROR			= 0x6C,
@@ -60,6 +69,11 @@ enum {
 /* HNNetAdapterType */
 enum { atEthernet = 0, atTokenRing = 1, atFDDI = 2, atWAN = 3, atLBTcp = 4, atLBUdp = 5, atUnknown = -1 };
 
+/* A callback setter of an area's object type T: the callback f and its Param; it answers the one it replaces. */
+#define SET_CALLBACK(Set, T, cb, param, type) \
+	EXPORT void *Set(void *h, type, void *Param) \
+	{ if (!h) return NULL; void *old = (void *)((T *)h)->cb; ((T *)h)->cb = f; ((T *)h)->param = Param; return old; }
+
 /* A string as both faces read it: 8-bit (UTF-8) for pssdk, UTF-16 for the W entry points. */
 typedef struct { char *a; uint16_t *w; } pstr;
 
@@ -79,5 +93,23 @@ typedef struct {
 
 /* Driver state, machine-wide: both drivers start installed. */
 extern int g_protocol_installed, g_loopback_installed;
+
+/* What the adapters (adp.c) read of a configuration (mgr.c). */
+const char *AdpCfgGetAdapterName(void *hCfg);
+int AdpCfgGetMaxPacketSize(void *hCfg);
+int AdpCfgGetMACHeaderSize(void *hCfg);
+int AdpCfgGetMACAddress(void *hCfg, uint8_t *buf, unsigned size);
+int read_sys(const char *ifname, const char *attr, char *buf, size_t size);	/* /sys/class/net/IF/ATTR */
+
+/* The protocol driver was installed (1) or uninstalled (0): the opened adapters hear of it (adp.c). */
+void adp_driver_state(int installed);
+
+/* A user filter over a packet (bpf.c): what its RET returns, 0 where it rejects; a mark in *mark. */
+uint32_t bpf_filter(void *hFtr, const uint8_t *p, uint32_t len, uint32_t *mark);
+
+/* Queue items for the adapters (que.c): a free (full = 0) or full item within ms milliseconds
+ * (< 0: no limit), NULL if none; and an item back into a list. */
+pkt_t *que_take(void *hQue, int full, int ms);
+void que_put(void *hQue, int full, pkt_t *p);
 
 #endif
