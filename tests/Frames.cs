@@ -15,8 +15,8 @@ namespace dorlaTor.PSSDK.Tests
 			return BitConverter.ToInt32(IPAddress.Parse(Text).GetAddressBytes(), 0);
 		}
 
-		/// <summary>An Ethernet frame carrying IPv4 and a UDP (17) or TCP (6) segment with the payload, its checksums set.</summary>
-		public static byte[] Build(int Proto, string Src, ushort SrcPort, string Dst, ushort DstPort, byte[] Payload, int Seq = 0, int Ack = 0)
+		/// <summary>An Ethernet frame carrying IPv4 and a UDP (17) or TCP (6) segment (with its flags) with the payload, its checksums set.</summary>
+		public static byte[] Build(int Proto, string Src, ushort SrcPort, string Dst, ushort DstPort, byte[] Payload, int Seq = 0, int Ack = 0, int Flags = 0)
 		{
 			HNPacket Pkt = new HNPacket();
 			int Hdr = Proto == 6 ? 20 : 8, Len = Ip + Hdr + Payload.Length;
@@ -31,6 +31,7 @@ namespace dorlaTor.PSSDK.Tests
 				Pkt.IPGenerate(L3, (uint)Len, (uint)Proto, (uint)Addr(Src), (uint)Addr(Dst));
 				if (Proto == 6) Pkt.TCPGenerate(L4, unchecked((short)SrcPort), unchecked((short)DstPort), Seq, Ack, 8192);
 				else Pkt.UDPGenerate(L4, Hdr + Payload.Length, unchecked((short)SrcPort), unchecked((short)DstPort));
+				if (Flags != 0) Marshal.WriteByte(L4, 13, (byte)Flags);
 				Marshal.WriteInt16(L4, Proto == 6 ? 16 : 6, Pkt.TransportCheckSum(L4, Len - Ip, Proto, Addr(Src), Addr(Dst)));
 				Marshal.Copy(Mem, Frame, 0, Frame.Length);
 				return Frame;

@@ -1,7 +1,7 @@
 /* Stand-in for pssdk.dll, the native packet-capture library (and its kernel driver) that the C#
  * components call through DllImport. It is written from those callers (their declarations, comments,
  * PSSDKRES.cs and the enums) and is no copy of the real library: see ../../README.md. This header is
- * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, and the others as they come). */
+ * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, tcp.c, and the others as they come). */
 #ifndef PSSDK_H
 #define PSSDK_H
 
@@ -9,6 +9,12 @@
 #include <stdint.h>
 
 #define EXPORT __attribute__((visibility("default")))
+
+/* A getter and a setter of a field of the obj behind a handle (0 for none); the setter answers the
+ * value it replaces. */
+#define HANDLE_FIELD(obj, type, Get, Set, field) \
+	EXPORT type Get(void *h) { return h ? ((obj *)h)->field : 0; } \
+	EXPORT type Set(void *h, type v) { if (!h) return 0; type old = ((obj *)h)->field; ((obj *)h)->field = v; return old; }
 
 /* PSSDKRES values that the stand-in answers */
 enum {
@@ -90,6 +96,13 @@ typedef struct {
 	void *user;
 	uint8_t *data;
 } pkt_t;
+
+/* pkt.c's calls that other areas use */
+void *PktCreate(int max);
+int PktDestroy(void *h);
+int PktCopyPacketToPacket(void *dst, void *src);
+uint16_t PktInetCheckSum(const void *p, uint32_t len);
+uint16_t PktTransportCheckSum(const void *p, int len, int proto, uint32_t src, uint32_t dst);
 
 /* Driver state, machine-wide: both drivers start installed. */
 extern int g_protocol_installed, g_loopback_installed;

@@ -388,7 +388,7 @@ namespace pssdk
 		/// pData points into native memory of DataSize bytes. Handlers must copy what they need,
 		/// such as with Marshal.Copy, while the call runs.
 		/// </summary>
-		private void DoOnClientData(int Param, IntPtr hTcpSession, IntPtr pData, int DataSize)
+		private void DoOnClientData(int Param, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, int DataSize)
 		{
 			if (clientDataHandler != null)
 			{
@@ -396,7 +396,7 @@ namespace pssdk
 			}
 		}
 
-		private void DoOnServerData(int Param, IntPtr hTcpSession, IntPtr pData, int DataSize)
+		private void DoOnServerData(int Param, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, int DataSize)
 		{
 			if (serverDataHandler != null)
 			{
@@ -435,11 +435,11 @@ namespace pssdk
 		/// These signatures must match the native callback layout exactly. Changing a parameter's
 		/// type or order breaks the marshalling for every call.
 		/// </summary>
-		private delegate void CallBackOnClientData(int Param, IntPtr hTcpSession, IntPtr pData, int DataSize);
+		private delegate void CallBackOnClientData(int Param, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, int DataSize);
 
 		private delegate void CallBackOnPacketReturn(int Param, IntPtr hPacket, int Reason);
 
-		private delegate void CallBackOnServerData(int Param, IntPtr hTcpSession, IntPtr pData, int DataSize);
+		private delegate void CallBackOnServerData(int Param, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, int DataSize);
 
 		private delegate void CallBackOnSessionClose(int Param, IntPtr hTcpSession, ref bool Need);
 
