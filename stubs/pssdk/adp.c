@@ -502,22 +502,16 @@ EXPORT int AdpAsyncRequest(void *h, uint32_t oid, int type, void *buf, uint32_t 
 
 /* ---- properties: the setters answer what they replace (1 for a bool) ---- */
 
-#define ADP_FIELD(type, Get, Set, field) \
-	EXPORT type Get(void *h) { return h ? ADP(h)->field : 0; } \
-	EXPORT type Set(void *h, type v) { if (!h) return 0; type old = ADP(h)->field; ADP(h)->field = v; return old; }
-#define ADP_BOOL(Get, Set, field) \
-	EXPORT int Get(void *h) { return h ? ADP(h)->field : 0; } \
-	EXPORT int Set(void *h, int on) { if (!h) return 0; ADP(h)->field = on != 0; return 1; }
-ADP_FIELD(void *, AdpGetConfig, AdpSetConfig, cfg)
-ADP_FIELD(void *, AdpGetUserFilter, AdpSetUserFilter, bpf)
-ADP_FIELD(void *, AdpGetReceiveQueue, AdpSetReceiveQueue, rq)
-ADP_FIELD(void *, AdpGetSendQueue, AdpSetSendQueue, sq)
-ADP_FIELD(int, AdpGetMacFilter, AdpSetMacFilter, mac_filter)
-ADP_FIELD(uint32_t, AdpGetPacketPool, AdpSetPacketPool, pool)
-ADP_BOOL(AdpGetUserFilterActive, AdpSetUserFilterActive, bpf_active)
-ADP_BOOL(AdpGetUseFastUserFilter, AdpSetUseFastUserFilter, fast)
-ADP_BOOL(AdpGetUseHighPrecisionTime, AdpSetUseHighPrecisionTime, hiprec)
-ADP_BOOL(AdpGetUseDontLoopBack, AdpSetUseDontLoopBack, noloop)
+HANDLE_FIELD(adp_t, void *, AdpGetConfig, AdpSetConfig, cfg)
+HANDLE_FIELD(adp_t, void *, AdpGetUserFilter, AdpSetUserFilter, bpf)
+HANDLE_FIELD(adp_t, void *, AdpGetReceiveQueue, AdpSetReceiveQueue, rq)
+HANDLE_FIELD(adp_t, void *, AdpGetSendQueue, AdpSetSendQueue, sq)
+HANDLE_FIELD(adp_t, int, AdpGetMacFilter, AdpSetMacFilter, mac_filter)
+HANDLE_FIELD(adp_t, uint32_t, AdpGetPacketPool, AdpSetPacketPool, pool)
+HANDLE_BOOL(adp_t, AdpGetUserFilterActive, AdpSetUserFilterActive, bpf_active)
+HANDLE_BOOL(adp_t, AdpGetUseFastUserFilter, AdpSetUseFastUserFilter, fast)
+HANDLE_BOOL(adp_t, AdpGetUseHighPrecisionTime, AdpSetUseHighPrecisionTime, hiprec)
+HANDLE_BOOL(adp_t, AdpGetUseDontLoopBack, AdpSetUseDontLoopBack, noloop)
 
 SET_CALLBACK(AdpSetOnThreadBegin, adp_t, on_begin, p_begin, void (*f)(void *, void **))
 SET_CALLBACK(AdpSetOnThreadEnd, adp_t, on_end, p_end, void (*f)(void *, void *))

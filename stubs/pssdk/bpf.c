@@ -45,8 +45,7 @@ EXPORT int BpfDestroy(void *h)
 EXPORT int BpfGetInstructionsCount(void *h) { return h ? FTR(h)->n : 0; }
 EXPORT int BpfGetProgrammSize(void *h) { return h ? 4 + 8 * FTR(h)->n : 0; }
 EXPORT int BpfGetErrInstruction(void *h) { return h ? FTR(h)->err : 0; }
-EXPORT int BpfGetUseFastBPF(void *h) { return h ? FTR(h)->fast : 0; }
-EXPORT int BpfSetUseFastBPF(void *h, int on) { if (!h) return 0; FTR(h)->fast = on != 0; return 1; }
+HANDLE_BOOL(bpf_t, BpfGetUseFastBPF, BpfSetUseFastBPF, fast)
 
 EXPORT void *BpfSetOnBPFAsmError(void *h, int (*cb)(void *, int, int, int, int), void *param)
 {

@@ -308,17 +308,7 @@ EXPORT const uint16_t *MgrGetVersionW(void *h) { return const_str(&g_version, PS
 EXPORT const char *MgrGetBuild(void *h) { return const_str(&g_build, PSSDK_BUILD)->a; }
 EXPORT const uint16_t *MgrGetBuildW(void *h) { return const_str(&g_build, PSSDK_BUILD)->w; }
 
-EXPORT int MgrGetWanMonitorState(void *h)
-{
-	return h ? ((mgr_t *)h)->wan : 0;
-}
-
-EXPORT int MgrSetWanMonitorState(void *h, int enable)
-{
-	if (!h) return 0;
-	((mgr_t *)h)->wan = enable != 0;
-	return 1;
-}
+HANDLE_BOOL(mgr_t, MgrGetWanMonitorState, MgrSetWanMonitorState, wan)
 
 EXPORT int MgrInitialize(void *h)
 {

@@ -24,14 +24,10 @@ EXPORT int PktDestroy(void *h)
 	return HNERR_OK;
 }
 
-/* The setters answer the value they replace. */
-#define PKT_FIELD(type, Get, Set, field) \
-	EXPORT type Get(void *h) { return h ? PKT(h)->field : 0; } \
-	EXPORT type Set(void *h, type v) { if (!h) return 0; type old = PKT(h)->field; PKT(h)->field = v; return old; }
-PKT_FIELD(int, PktGetMediumType, PktSetMediumType, medium)
-PKT_FIELD(void *, PktGetUserData, PktSetUserData, user)
-PKT_FIELD(uint32_t, PktGetPacketSize, PktSetPacketSize, size)
-PKT_FIELD(uint32_t, PktGetMark, PktSetMark, mark)
+HANDLE_FIELD(pkt_t, int, PktGetMediumType, PktSetMediumType, medium)
+HANDLE_FIELD(pkt_t, void *, PktGetUserData, PktSetUserData, user)
+HANDLE_FIELD(pkt_t, uint32_t, PktGetPacketSize, PktSetPacketSize, size)
+HANDLE_FIELD(pkt_t, uint32_t, PktGetMark, PktSetMark, mark)
 
 EXPORT uint32_t PktGetMaxPacketSize(void *h) { return h ? PKT(h)->max : 0; }
 EXPORT uint32_t PktGetIncPacketSize(void *h) { return h ? PKT(h)->inc : 0; }

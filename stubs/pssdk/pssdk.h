@@ -1,7 +1,8 @@
 /* Stand-in for pssdk.dll, the native packet-capture library (and its kernel driver) that the C#
  * components call through DllImport. It is written from those callers (their declarations, comments,
  * PSSDKRES.cs and the enums) and is no copy of the real library: see ../../README.md. This header is
- * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, tcp.c, and the others as they come). */
+ * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, adp.c, que.c, tcp.c, and the others as they
+ * come). */
 #ifndef PSSDK_H
 #define PSSDK_H
 
@@ -9,12 +10,6 @@
 #include <stdint.h>
 
 #define EXPORT __attribute__((visibility("default")))
-
-/* A getter and a setter of a field of the obj behind a handle (0 for none); the setter answers the
- * value it replaces. */
-#define HANDLE_FIELD(obj, type, Get, Set, field) \
-	EXPORT type Get(void *h) { return h ? ((obj *)h)->field : 0; } \
-	EXPORT type Set(void *h, type v) { if (!h) return 0; type old = ((obj *)h)->field; ((obj *)h)->field = v; return old; }
 
 /* PSSDKRES values that the stand-in answers */
 enum {
@@ -75,7 +70,16 @@ enum {
 /* HNNetAdapterType */
 enum { atEthernet = 0, atTokenRing = 1, atFDDI = 2, atWAN = 3, atLBTcp = 4, atLBUdp = 5, atUnknown = -1 };
 
-/* A callback setter of an area's object type T: the callback f and its Param; it answers the one it replaces. */
+/* The getter (0 for no handle) and setter of a field of the object of type T behind a handle; the
+ * setter answers the value it replaces, or 1 for a bool. */
+#define HANDLE_FIELD(T, type, Get, Set, field) \
+	EXPORT type Get(void *h) { return h ? ((T *)h)->field : 0; } \
+	EXPORT type Set(void *h, type v) { if (!h) return 0; type old = ((T *)h)->field; ((T *)h)->field = v; return old; }
+#define HANDLE_BOOL(T, Get, Set, field) \
+	EXPORT int Get(void *h) { return h ? ((T *)h)->field : 0; } \
+	EXPORT int Set(void *h, int on) { if (!h) return 0; ((T *)h)->field = on != 0; return 1; }
+
+/* A callback setter of an object of type T: the callback f and its Param; it answers the one it replaces. */
 #define SET_CALLBACK(Set, T, cb, param, type) \
 	EXPORT void *Set(void *h, type, void *Param) \
 	{ if (!h) return NULL; void *old = (void *)((T *)h)->cb; ((T *)h)->cb = f; ((T *)h)->param = Param; return old; }

@@ -233,17 +233,13 @@ EXPORT int QueDestroy(void *h)
 }
 
 /* Sizes take effect at the next AllocItems; the setters answer the value they replace. */
-EXPORT uint32_t QueGetItemsCount(void *h) { return h ? QUE(h)->items : 0; }
-EXPORT uint32_t QueSetItemsCount(void *h, uint32_t v) { if (!h) return 0; uint32_t old = QUE(h)->items; QUE(h)->items = v; return old; }
-EXPORT uint32_t QueGetMaxPacketSize(void *h) { return h ? QUE(h)->max : 0; }
-EXPORT uint32_t QueSetMaxPacketSize(void *h, uint32_t v) { if (!h) return 0; uint32_t old = QUE(h)->max; QUE(h)->max = v; return old; }
+HANDLE_FIELD(que_t, uint32_t, QueGetItemsCount, QueSetItemsCount, items)
+HANDLE_FIELD(que_t, uint32_t, QueGetMaxPacketSize, QueSetMaxPacketSize, max)
 EXPORT size_t QueGetAllocatedSize(void *h) { return h ? (size_t)QUE(h)->allocated * QUE(h)->max : 0; }
 EXPORT uint32_t QueGetFreeCount(void *h) { return h ? QUE(h)->n[0] : 0; }
 EXPORT uint32_t QueGetFullCount(void *h) { return h ? QUE(h)->n[1] : 0; }
-EXPORT int QueGetOrderingById(void *h) { return h ? QUE(h)->ordering : 0; }
-EXPORT int QueSetOrderingById(void *h, int on) { if (!h) return 0; QUE(h)->ordering = on != 0; return 1; }
-EXPORT int QueGetReceiveManyAtOnce(void *h) { return h ? QUE(h)->many : 0; }
-EXPORT int QueSetReceiveManyAtOnce(void *h, int on) { if (!h) return 0; QUE(h)->many = on != 0; return 1; }
+HANDLE_BOOL(que_t, QueGetOrderingById, QueSetOrderingById, ordering)
+HANDLE_BOOL(que_t, QueGetReceiveManyAtOnce, QueSetReceiveManyAtOnce, many)
 
 SET_CALLBACK(QueSetOnThreadBegin, que_t, on_begin, p_begin, void (*f)(void *, void **))
 SET_CALLBACK(QueSetOnThreadEnd, que_t, on_end, p_end, void (*f)(void *, void *))

@@ -107,31 +107,23 @@ EXPORT int TcpMgrDestroy(void *h)
 }
 
 /* The settings */
-HANDLE_FIELD(mgr_t, int, TcpMgrGetCheckIpSum, TcpMgrSetCheckIpSum, check_ip)
-HANDLE_FIELD(mgr_t, int, TcpMgrGetCheckTcpSum, TcpMgrSetCheckTcpSum, check_tcp)
-HANDLE_FIELD(mgr_t, int, TcpMgrGetInvaderMode, TcpMgrSetInvaderMode, invader)
-HANDLE_FIELD(mgr_t, int, TcpMgrGetVirtualMode, TcpMgrSetVirtualMode, virtual)
+HANDLE_BOOL(mgr_t, TcpMgrGetCheckIpSum, TcpMgrSetCheckIpSum, check_ip)
+HANDLE_BOOL(mgr_t, TcpMgrGetCheckTcpSum, TcpMgrSetCheckTcpSum, check_tcp)
+HANDLE_BOOL(mgr_t, TcpMgrGetInvaderMode, TcpMgrSetInvaderMode, invader)
+HANDLE_BOOL(mgr_t, TcpMgrGetVirtualMode, TcpMgrSetVirtualMode, virtual)
 HANDLE_FIELD(mgr_t, uint32_t, TcpMgrGetMaxSessionsCount, TcpMgrSetMaxSessionsCount, max)
 
 EXPORT int TcpMgrGetSessionsCount(void *h) { return h ? MGR(h)->count : 0; }
 EXPORT int TcpMgrGetPendingPacketsCount(void *h) { return h ? MGR(h)->pending : 0; }
 
 /* Each setter answers the handler it replaces; a NULL one unregisters. */
-#define SET_ON(Name, cb) \
-	EXPORT void *TcpMgrSetOn##Name(void *h, void *fn, void *param) \
-	{ \
-		if (!h) return NULL; \
-		void *old = (void *)MGR(h)->cb.fn; \
-		MGR(h)->cb.fn = fn; MGR(h)->cb.param = param; \
-		return old; \
-	}
-SET_ON(Create, on_create)
-SET_ON(Connect, on_connect)
-SET_ON(Client, on_data[0])
-SET_ON(Server, on_data[1])
-SET_ON(Close, on_close)
-SET_ON(Delete, on_delete)
-SET_ON(Return, on_return)
+SET_CALLBACK(TcpMgrSetOnCreate, mgr_t, on_create.fn, on_create.param, void *f)
+SET_CALLBACK(TcpMgrSetOnConnect, mgr_t, on_connect.fn, on_connect.param, void *f)
+SET_CALLBACK(TcpMgrSetOnClient, mgr_t, on_data[0].fn, on_data[0].param, void *f)
+SET_CALLBACK(TcpMgrSetOnServer, mgr_t, on_data[1].fn, on_data[1].param, void *f)
+SET_CALLBACK(TcpMgrSetOnClose, mgr_t, on_close.fn, on_close.param, void *f)
+SET_CALLBACK(TcpMgrSetOnDelete, mgr_t, on_delete.fn, on_delete.param, void *f)
+SET_CALLBACK(TcpMgrSetOnReturn, mgr_t, on_return.fn, on_return.param, void *f)
 
 /* ---- sessions: ending them ---- */
 
