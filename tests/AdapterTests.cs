@@ -148,12 +148,13 @@ namespace dorlaTor.PSSDK.Tests
 			}
 
 			// The sender hears itself unless UseDontLoopBack.
-			Assert.Equal(20, Own.Count);
+			Assert.True(SpinWait.SpinUntil(() => Own.Count == 20, 5000));
 			Tx.UseDontLoopBack = true;
 			Assert.True(Tx.UseDontLoopBack);
 			Send(Web);
 			Assert.Equal(Web, Next(Got));
-			Assert.Equal(20, Own.Count);
+			Tx.UpdateAdapterStatistics();
+			Assert.Equal(20ul, Tx.RecvWithoutErr64);
 
 			// Frames that find the pool full are missed.
 			Rx.CloseAdapter();
@@ -362,8 +363,8 @@ namespace dorlaTor.PSSDK.Tests
 				Pkt.Handle = Queue.Get_FullItem(5000);
 				Assert.Equal(F, Copy(Pkt.PacketData, Pkt.IncPacketSize));
 			}
-			Assert.True(SpinWait.SpinUntil(() => { Rx.UpdateUserStatistics(); return Rx.RecvCount64 == 3; }, 5000));
-			Assert.Equal(1ul, Rx.LostCount64);
+			Assert.True(SpinWait.SpinUntil(() => { Rx.UpdateUserStatistics(); return Rx.LostCount64 == 1; }, 5000));
+			Assert.Equal(3ul, Rx.RecvCount64);
 			Assert.Equal(2ul, Rx.ProcessCount64);
 			Rx.CloseAdapter();
 			Tx.CloseAdapter();

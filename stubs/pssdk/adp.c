@@ -106,6 +106,7 @@ static int mac_pass(adp_t *b, const uint8_t *d, uint32_t len)
 /* Every opened adapter of a's configuration whose MAC filter lets the frame through gets it in its pool. */
 static void wire_send(adp_t *a, const uint8_t *data, uint32_t len)
 {
+	COUNT(a, TRAN_OK);
 	pthread_mutex_lock(&g_wire);
 	for (adp_t *b = g_open; b; b = b->next) {
 		if (b->cfg != a->cfg || (b == a && a->noloop)) continue;
@@ -128,7 +129,6 @@ static void wire_send(adp_t *a, const uint8_t *data, uint32_t len)
 		}
 		pthread_mutex_unlock(&b->lock);
 	}
-	COUNT(a, TRAN_OK);
 	pthread_mutex_unlock(&g_wire);
 }
 
