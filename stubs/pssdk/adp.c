@@ -299,12 +299,7 @@ void adp_driver_state(int installed)
 
 EXPORT int AdpIsOpened(void *h) { return h ? ADP(h)->opened : 0; }
 
-EXPORT uint32_t AdpGetOpenTime(void *h, int32_t *hi)
-{
-	int64_t t = h && ADP(h)->opened ? ADP(h)->open_time : 0;
-	if (hi) *hi = (int32_t)(t >> 32);
-	return (uint32_t)t;
-}
+EXPORT uint32_t AdpGetOpenTime(void *h, int32_t *hi) { return split64(h && ADP(h)->opened ? ADP(h)->open_time : 0, hi); }
 
 EXPORT int AdpGetMaxThreadCount(void *h) { return max_threads(); }
 EXPORT int AdpGetThreadCount(void *h) { return h ? ADP(h)->nthreads : 0; }
@@ -343,7 +338,7 @@ EXPORT int AdpGetConnectStatus(void *h) { return connected(h); }
 
 #define COUNTER(Get, i) \
 	EXPORT uint32_t Get(void *h, uint32_t *hi) \
-	{ uint64_t v = h ? ADP(h)->shown[i] : 0; if (hi) *hi = (uint32_t)(v >> 32); return (uint32_t)v; }
+	{ return split64(h ? ADP(h)->shown[i] : 0, hi); }
 COUNTER(AdpGetTranWithoutErr, TRAN_OK)
 COUNTER(AdpGetRecvWithoutErr, RECV_OK)
 COUNTER(AdpGetTranWithErr, TRAN_ERR)

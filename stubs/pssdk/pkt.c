@@ -42,12 +42,7 @@ EXPORT uint32_t PktSetIncPacketSize(void *h, uint32_t inc)
 	return old;
 }
 
-EXPORT uint32_t PktGetId(void *h, uint32_t *hi)
-{
-	uint64_t v = h ? PKT(h)->id : 0;
-	if (hi) *hi = v >> 32;
-	return (uint32_t)v;
-}
+EXPORT uint32_t PktGetId(void *h, uint32_t *hi) { return split64(h ? PKT(h)->id : 0, hi); }
 
 EXPORT uint32_t PktSetId(void *h, uint32_t lo, uint32_t hi)
 {
@@ -57,12 +52,7 @@ EXPORT uint32_t PktSetId(void *h, uint32_t lo, uint32_t hi)
 	return old;
 }
 
-EXPORT uint32_t PktGetTimeStamp(void *h, int32_t *hi)
-{
-	int64_t v = h ? PKT(h)->time : 0;
-	if (hi) *hi = (int32_t)(v >> 32);
-	return (uint32_t)v;
-}
+EXPORT uint32_t PktGetTimeStamp(void *h, int32_t *hi) { return split64(h ? PKT(h)->time : 0, hi); }
 
 EXPORT uint32_t PktSetTimeStamp(void *h, uint32_t lo, int32_t hi)
 {

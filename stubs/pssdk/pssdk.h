@@ -79,6 +79,14 @@ enum { atEthernet = 0, atTokenRing = 1, atFDDI = 2, atWAN = 3, atLBTcp = 4, atLB
 	EXPORT int Get(void *h) { return h ? ((T *)h)->field : 0; } \
 	EXPORT int Set(void *h, int on) { if (!h) return 0; ((T *)h)->field = on != 0; return 1; }
 
+/* A 64-bit value as the callers take it: its low 32 bits returned, its high 32 bits (signed or not)
+ * written through hi where hi is not NULL. */
+static inline uint32_t split64(uint64_t v, void *hi)
+{
+	if (hi) *(uint32_t *)hi = (uint32_t)(v >> 32);
+	return (uint32_t)v;
+}
+
 /* A callback setter of an object of type T: the callback f and its Param; it answers the one it replaces. */
 #define SET_CALLBACK(Set, T, cb, param, type) \
 	EXPORT void *Set(void *h, type, void *Param) \

@@ -429,12 +429,6 @@ EXPORT void TcpSesSwapClientServer(void *h)
 	SES(h)->s[1] = t;
 }
 
-static uint32_t split(uint64_t v, uint32_t *hi)
-{
-	if (hi) *hi = v >> 32;
-	return (uint32_t)v;
-}
-
 /* An IPv4 session's address as it stands in the packet (an IPv6 one reads 0) */
 static uint32_t ip4(ses_t *s, int i)
 {
@@ -457,7 +451,7 @@ static int ip6(ses_t *s, int i, uint8_t *buf, uint32_t size)
 	EXPORT uint32_t TcpSesGet##Side##IP(void *h) { return ip4(h, i); } \
 	EXPORT uint16_t TcpSesGet##Side##Port(void *h) { return h ? SES(h)->s[i].port : 0; } \
 	EXPORT int TcpSesGet##Side##IPv6(void *h, uint8_t *buf, uint32_t size) { return ip6(h, i, buf, size); } \
-	EXPORT uint32_t TcpSesGet##Side##PacketsCount(void *h, uint32_t *hi) { return split(h ? SES(h)->s[i].packets : 0, hi); } \
-	EXPORT uint32_t TcpSesGet##Side##DataSize(void *h, uint32_t *hi) { return split(h ? SES(h)->s[i].bytes : 0, hi); }
+	EXPORT uint32_t TcpSesGet##Side##PacketsCount(void *h, uint32_t *hi) { return split64(h ? SES(h)->s[i].packets : 0, hi); } \
+	EXPORT uint32_t TcpSesGet##Side##DataSize(void *h, uint32_t *hi) { return split64(h ? SES(h)->s[i].bytes : 0, hi); }
 SES_SIDE(Client, 0)
 SES_SIDE(Server, 1)
