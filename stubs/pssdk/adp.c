@@ -13,8 +13,6 @@
 
 #define MAXTH 64
 
-/* The counters, in HNStatisticsType order, then the lost one */
-enum { TRAN_OK, RECV_OK, TRAN_ERR, RECV_ERR, MISSED, RECV, ACCEPT, REJECT, PROCESS, LOST, NSTAT };
 /* HNMacFilter */
 enum { mfBroadcast = 1, mfOwnerRecv = 2, mfOwnerAll = 4, mfAll = 8 };
 /* HNNetAdapterStateChange */
@@ -48,7 +46,7 @@ typedef struct adp {
 	pthread_t th[MAXTH], sender;
 	void (*on_begin)(void *, void **); void *p_begin;
 	void (*on_end)(void *, void *); void *p_end;
-	void (*on_recv)(void *, void *, void *, void *, uint32_t); void *p_recv;
+	on_recv_t on_recv; void *p_recv;
 	void (*on_sent)(void *, void *, uint32_t); void *p_sent;
 	void (*on_state)(void *, int); void *p_state;
 	void (*on_stat)(void *, int, int64_t *); void *p_stat;
@@ -59,12 +57,11 @@ typedef struct adp {
 typedef struct { adp_t *a; void *key, *buf; int type, count; uint32_t oid, size; uint8_t data[]; } job_t;
 
 #define ADP(h)	((adp_t *)(h))
-#define COUNT(a, i)	__atomic_add_fetch(&(a)->live[i], 1, __ATOMIC_RELAXED)
 
 static pthread_mutex_t g_wire = PTHREAD_MUTEX_INITIALIZER;
 static adp_t *g_open;			/* the opened adapters */
 
-static int64_t now_us(void)
+int64_t now_us(void)
 {
 	struct timespec t;
 	clock_gettime(CLOCK_REALTIME, &t);
@@ -106,14 +103,14 @@ static int mac_pass(adp_t *b, const uint8_t *d, uint32_t len)
 /* Every opened adapter of a's configuration whose MAC filter lets the frame through gets it in its pool. */
 static void wire_send(adp_t *a, const uint8_t *data, uint32_t len)
 {
-	COUNT(a, TRAN_OK);
+	COUNT(a->live, TRAN_OK);
 	pthread_mutex_lock(&g_wire);
 	for (adp_t *b = g_open; b; b = b->next) {
 		if (b->cfg != a->cfg || (b == a && a->noloop)) continue;
-		COUNT(b, RECV_OK);
+		COUNT(b->live, RECV_OK);
 		if (!mac_pass(b, data, len)) continue;
 		pthread_mutex_lock(&b->lock);
-		if (b->pooled >= b->pool) COUNT(b, MISSED);
+		if (b->pooled >= b->pool) COUNT(b->live, MISSED);
 		else {
 			frame_t *f = malloc(sizeof(frame_t) + len);
 			f->next = NULL;
@@ -142,7 +139,7 @@ static int send_check(adp_t *a, const void *p, uint32_t size, int count)
 	if (!p) return HNERR_ADDR_ERR;
 	if (count < 1) return HNERR_COUNT_ERR;
 	if (size > (uint32_t)(AdpCfgGetMaxPacketSize(a->cfg) + AdpCfgGetMACHeaderSize(a->cfg))) {
-		COUNT(a, TRAN_ERR);
+		COUNT(a->live, TRAN_ERR);
 		return HNERR_SIZE_ERR;
 	}
 	return HNERR_OK;
@@ -157,29 +154,33 @@ EXPORT int AdpSyncSend(void *h, const uint8_t *p, uint32_t size)
 
 /* ---- receiving ---- */
 
-static void deliver(adp_t *a, void *thp, frame_t *f)
+void rx_deliver(pkt_t *k, void *bpf, void *q, on_recv_t cb, void *param, void *thp, uint64_t *c)
 {
-	pkt_t k = { .max = f->len, .size = f->len, .inc = f->len, .id = f->id, .time = f->time, .data = f->data };
-	void *bpf = a->bpf, *q = a->rq;
-	COUNT(a, RECV);
-	if (a->bpf_active && bpf) {
-		uint32_t n = bpf_filter(bpf, f->data, f->len, &k.mark);
-		if (!n) { COUNT(a, REJECT); return; }
-		if (n < k.inc) k.inc = n;
+	COUNT(c, RECV);
+	if (bpf) {
+		uint32_t n = bpf_filter(bpf, k->data, k->inc, &k->mark);
+		if (!n) { COUNT(c, REJECT); return; }
+		if (n < k->inc) k->inc = n;
 	}
-	COUNT(a, ACCEPT);
+	COUNT(c, ACCEPT);
 	if (!q) {
-		COUNT(a, PROCESS);
-		if (a->on_recv) a->on_recv(a->p_recv, thp, &k, k.data, k.inc);
+		COUNT(c, PROCESS);
+		if (cb) cb(param, thp, k, k->data, k->inc);
 		return;
 	}
 	pkt_t *p = que_take(q, 0, 0);
-	if (!p) { COUNT(a, LOST); return; }
-	p->size = k.size; p->id = k.id; p->time = k.time; p->mark = k.mark; p->medium = k.medium;
-	p->inc = k.inc < p->max ? k.inc : p->max;
-	memcpy(p->data, k.data, p->inc);
-	COUNT(a, PROCESS);
+	if (!p) { COUNT(c, LOST); return; }
+	p->size = k->size; p->id = k->id; p->time = k->time; p->mark = k->mark; p->medium = k->medium;
+	p->inc = k->inc < p->max ? k->inc : p->max;
+	memcpy(p->data, k->data, p->inc);
+	COUNT(c, PROCESS);
 	que_put(q, 1, p);
+}
+
+static void deliver(adp_t *a, void *thp, frame_t *f)
+{
+	pkt_t k = { .max = f->len, .size = f->len, .inc = f->len, .id = f->id, .time = f->time, .data = f->data };
+	rx_deliver(&k, a->bpf_active ? a->bpf : NULL, a->rq, a->on_recv, a->p_recv, thp, a->live);
 }
 
 static void *receiver(void *arg)

@@ -132,6 +132,19 @@ void adp_driver_state(int installed);
 /* A user filter over a packet (bpf.c): what its RET returns, 0 where it rejects; a mark in *mark. */
 uint32_t bpf_filter(void *hFtr, const uint8_t *p, uint32_t len, uint32_t *mark);
 
+/* Microseconds since 1970 (adp.c): packet time stamps and open times */
+int64_t now_us(void);
+
+/* An adapter's counters, in HNStatisticsType order, then the lost one */
+enum { TRAN_OK, RECV_OK, TRAN_ERR, RECV_ERR, MISSED, RECV, ACCEPT, REJECT, PROCESS, LOST, NSTAT };
+#define COUNT(c, i)	__atomic_add_fetch(&(c)[i], 1, __ATOMIC_RELAXED)
+
+/* The end of every adapter's receive path (adp.c): the user filter bpf where one is active (what its
+ * RET returns caps k->inc, 0 rejects), then the callback cb or, where one is set, a free item of the
+ * queue q that goes to its full list; c counts RECV, ACCEPT, REJECT, PROCESS and LOST. */
+typedef void (*on_recv_t)(void *Param, void *ThParam, void *hPacket, void *pData, uint32_t IncSize);
+void rx_deliver(pkt_t *k, void *bpf, void *q, on_recv_t cb, void *param, void *thp, uint64_t *c);
+
 /* Queue items for the adapters (que.c): a free (full = 0) or full item within ms milliseconds
  * (< 0: no limit), NULL if none; and an item back into a list. */
 pkt_t *que_take(void *hQue, int full, int ms);
