@@ -15,27 +15,27 @@ namespace dorlaTor.PSSDK.Tests
 		static readonly byte[] Dns = Frames.Build(17, "10.0.0.1", 1000, "10.0.0.2", 53, Encoding.ASCII.GetBytes("query"));
 		static readonly byte[] Web = Frames.Build(17, "10.0.0.1", 1000, "10.0.0.2", 80, Encoding.ASCII.GetBytes("get"));
 
-		static T Pinned<T>(byte[] Bytes, Func<IntPtr, T> Use)
+		internal static T Pinned<T>(byte[] Bytes, Func<IntPtr, T> Use)
 		{
 			GCHandle Pin = GCHandle.Alloc(Bytes, GCHandleType.Pinned);
 			try { return Use(Pin.AddrOfPinnedObject()); } finally { Pin.Free(); }
 		}
 
-		static byte[] Copy(IntPtr Data, long Size)
+		internal static byte[] Copy(IntPtr Data, long Size)
 		{
 			byte[] Bytes = new byte[Size];
 			Marshal.Copy(Data, Bytes, 0, (int)Size);
 			return Bytes;
 		}
 
-		static T Next<T>(BlockingCollection<T> Events)
+		internal static T Next<T>(BlockingCollection<T> Events)
 		{
 			T Event;
 			Assert.True(Events.TryTake(out Event, 5000), "no event came");
 			return Event;
 		}
 
-		static long NowUs() { return (DateTime.UtcNow - new DateTime(1970, 1, 1)).Ticks / 10; }
+		internal static long NowUs() { return (DateTime.UtcNow - new DateTime(1970, 1, 1)).Ticks / 10; }
 
 		/// <summary>The configuration of interface Name, as the manager lists it.</summary>
 		static IntPtr Find(Func<IntPtr> First, Func<IntPtr, IntPtr> Next, Func<IntPtr, string> NameOf, string Name)

@@ -154,27 +154,28 @@ EXPORT int AdpSyncSend(void *h, const uint8_t *p, uint32_t size)
 
 /* ---- receiving ---- */
 
-void rx_deliver(pkt_t *k, void *bpf, void *q, on_recv_t cb, void *param, void *thp, uint64_t *c)
+int rx_deliver(pkt_t *k, void *bpf, void *q, on_recv_t cb, void *param, void *thp, uint64_t *c)
 {
 	COUNT(c, RECV);
 	if (bpf) {
 		uint32_t n = bpf_filter(bpf, k->data, k->inc, &k->mark);
-		if (!n) { COUNT(c, REJECT); return; }
+		if (!n) { COUNT(c, REJECT); return 0; }
 		if (n < k->inc) k->inc = n;
 	}
 	COUNT(c, ACCEPT);
 	if (!q) {
 		COUNT(c, PROCESS);
 		if (cb) cb(param, thp, k, k->data, k->inc);
-		return;
+		return 1;
 	}
 	pkt_t *p = que_take(q, 0, 0);
-	if (!p) { COUNT(c, LOST); return; }
+	if (!p) { COUNT(c, LOST); return 1; }
 	p->size = k->size; p->id = k->id; p->time = k->time; p->mark = k->mark; p->medium = k->medium;
 	p->inc = k->inc < p->max ? k->inc : p->max;
 	memcpy(p->data, k->data, p->inc);
 	COUNT(c, PROCESS);
 	que_put(q, 1, p);
+	return 1;
 }
 
 static void deliver(adp_t *a, void *thp, frame_t *f)
@@ -337,19 +338,16 @@ EXPORT int AdpGetConnectStatus(void *h) { return connected(h); }
 
 /* ---- statistics ---- */
 
-#define COUNTER(Get, i) \
-	EXPORT uint32_t Get(void *h, uint32_t *hi) \
-	{ return split64(h ? ADP(h)->shown[i] : 0, hi); }
-COUNTER(AdpGetTranWithoutErr, TRAN_OK)
-COUNTER(AdpGetRecvWithoutErr, RECV_OK)
-COUNTER(AdpGetTranWithErr, TRAN_ERR)
-COUNTER(AdpGetRecvWithErr, RECV_ERR)
-COUNTER(AdpGetMissed, MISSED)
-COUNTER(AdpGetRecvCount, RECV)
-COUNTER(AdpGetAcceptCount, ACCEPT)
-COUNTER(AdpGetRejectCount, REJECT)
-COUNTER(AdpGetProcessCount, PROCESS)
-COUNTER(AdpGetLostCount, LOST)
+HANDLE_COUNTER(adp_t, AdpGetTranWithoutErr, shown, TRAN_OK)
+HANDLE_COUNTER(adp_t, AdpGetRecvWithoutErr, shown, RECV_OK)
+HANDLE_COUNTER(adp_t, AdpGetTranWithErr, shown, TRAN_ERR)
+HANDLE_COUNTER(adp_t, AdpGetRecvWithErr, shown, RECV_ERR)
+HANDLE_COUNTER(adp_t, AdpGetMissed, shown, MISSED)
+HANDLE_COUNTER(adp_t, AdpGetRecvCount, shown, RECV)
+HANDLE_COUNTER(adp_t, AdpGetAcceptCount, shown, ACCEPT)
+HANDLE_COUNTER(adp_t, AdpGetRejectCount, shown, REJECT)
+HANDLE_COUNTER(adp_t, AdpGetProcessCount, shown, PROCESS)
+HANDLE_COUNTER(adp_t, AdpGetLostCount, shown, LOST)
 
 /* The counters above read what the last update took: the NDIS ones or the user ones. */
 static int update(adp_t *a, int from, int to)

@@ -1,8 +1,8 @@
 /* Stand-in for pssdk.dll, the native packet-capture library (and its kernel driver) that the C#
  * components call through DllImport. It is written from those callers (their declarations, comments,
  * PSSDKRES.cs and the enums) and is no copy of the real library: see ../../README.md. This header is
- * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, adp.c, que.c, tcp.c, and the others as they
- * come). */
+ * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, adp.c, que.c, fadp.c, tcp.c, and the others as
+ * they come). */
 #ifndef PSSDK_H
 #define PSSDK_H
 
@@ -58,7 +58,18 @@ enum {
 	HNERR_BPF_LONG_LABEL			= 0xD7,
 	HNERR_BPF_STR_TOO_LONG			= 0xD8,
 	HNERR_BPF_UNKNOWN_ID			= 0xD9,
-	HNERR_BPF_COMPILE_ERR			= 0xDA
+	HNERR_BPF_COMPILE_ERR			= 0xDA,
+	HNERR_OPEN_FILE					= 0x12C,
+	HNERR_READ_FILE					= 0x12D,
+	HNERR_WRITE_FILE				= 0x12E,
+	HNERR_BAD_FILE_FORMAT			= 0x12F,
+	HNERR_FORMAT_VER				= 0x130,
+	HNERR_BAD_MEDIUM_TYPE			= 0x131,
+	HNERR_BAD_PACKET_LEN			= 0x132,
+	HNERR_EOF						= 0x133,
+	HNERR_UNKNOWN_FILE_FORMAT		= 0x134,
+	HNERR_INCOMPATIBLE_MODE			= 0x135,
+	HNERR_FILE_SIZE_LIMIT			= 0x136
 };
 
 /* HNAdapterConfigChange */
@@ -86,6 +97,10 @@ static inline uint32_t split64(uint64_t v, void *hi)
 	if (hi) *(uint32_t *)hi = (uint32_t)(v >> 32);
 	return (uint32_t)v;
 }
+
+/* A counter of the object of type T behind a handle: element i of its array arr, as split64 gives it. */
+#define HANDLE_COUNTER(T, Get, arr, i) \
+	EXPORT uint32_t Get(void *h, uint32_t *hi) { return split64(h ? ((T *)h)->arr[i] : 0, hi); }
 
 /* A callback setter of an object of type T: the callback f and its Param; it answers the one it replaces. */
 #define SET_CALLBACK(Set, T, cb, param, type) \
@@ -141,13 +156,15 @@ enum { TRAN_OK, RECV_OK, TRAN_ERR, RECV_ERR, MISSED, RECV, ACCEPT, REJECT, PROCE
 
 /* The end of every adapter's receive path (adp.c): the user filter bpf where one is active (what its
  * RET returns caps k->inc, 0 rejects), then the callback cb or, where one is set, a free item of the
- * queue q that goes to its full list; c counts RECV, ACCEPT, REJECT, PROCESS and LOST. */
+ * queue q that goes to its full list; c counts RECV, ACCEPT, REJECT, PROCESS and LOST. It answers 0
+ * where the filter rejects the packet. */
 typedef void (*on_recv_t)(void *Param, void *ThParam, void *hPacket, void *pData, uint32_t IncSize);
-void rx_deliver(pkt_t *k, void *bpf, void *q, on_recv_t cb, void *param, void *thp, uint64_t *c);
+int rx_deliver(pkt_t *k, void *bpf, void *q, on_recv_t cb, void *param, void *thp, uint64_t *c);
 
 /* Queue items for the adapters (que.c): a free (full = 0) or full item within ms milliseconds
  * (< 0: no limit), NULL if none; and an item back into a list. */
 pkt_t *que_take(void *hQue, int full, int ms);
 void que_put(void *hQue, int full, pkt_t *p);
+uint32_t QueGetFreeCount(void *hQue);
 
 #endif
