@@ -11,8 +11,6 @@
 #include <pthread.h>
 #include "pssdk.h"
 
-#define MAXTH 64
-
 /* HNMacFilter */
 enum { mfBroadcast = 1, mfOwnerRecv = 2, mfOwnerAll = 4, mfAll = 8 };
 /* HNNetAdapterStateChange */
@@ -68,7 +66,7 @@ int64_t now_us(void)
 	return (int64_t)t.tv_sec * 1000000 + t.tv_nsec / 1000;
 }
 
-static int max_threads(void)
+int max_threads(void)
 {
 	long n = sysconf(_SC_NPROCESSORS_ONLN);
 	return n < 1 ? 1 : n > MAXTH ? MAXTH : (int)n;
@@ -307,13 +305,15 @@ EXPORT int AdpGetMaxThreadCount(void *h) { return max_threads(); }
 EXPORT int AdpGetThreadCount(void *h) { return h ? ADP(h)->nthreads : 0; }
 
 /* The threads of the next OpenAdapter: one to MaxThreadCount. */
-EXPORT int AdpSetThreadCount(void *h, int n)
+int threads_set(int *nthreads, int n)
 {
-	if (!h) return HNERR_INVALID_HANDLE;
+	if (!nthreads) return HNERR_INVALID_HANDLE;
 	if (n < 1 || n > max_threads()) return HNERR_ADAPTER_THREAD_COUNT;
-	ADP(h)->nthreads = n;
+	*nthreads = n;
 	return HNERR_OK;
 }
+
+EXPORT int AdpSetThreadCount(void *h, int n) { return threads_set(h ? &ADP(h)->nthreads : NULL, n); }
 
 /* ---- the configuration's link ---- */
 
@@ -350,12 +350,16 @@ HANDLE_COUNTER(adp_t, AdpGetProcessCount, shown, PROCESS)
 HANDLE_COUNTER(adp_t, AdpGetLostCount, shown, LOST)
 
 /* The counters above read what the last update took: the NDIS ones or the user ones. */
+int stats_take(int opened, uint64_t *shown, uint64_t *live, int from, int to)
+{
+	if (!opened) return HNERR_ADAPTER_NOT_OPENED;
+	for (int i = from; i < to; i++) shown[i] = __atomic_load_n(&live[i], __ATOMIC_RELAXED);
+	return HNERR_OK;
+}
+
 static int update(adp_t *a, int from, int to)
 {
-	if (!a) return HNERR_INVALID_HANDLE;
-	if (!a->opened) return HNERR_ADAPTER_NOT_OPENED;
-	for (int i = from; i < to; i++) a->shown[i] = __atomic_load_n(&a->live[i], __ATOMIC_RELAXED);
-	return HNERR_OK;
+	return a ? stats_take(a->opened, a->shown, a->live, from, to) : HNERR_INVALID_HANDLE;
 }
 
 EXPORT int AdpUpdateAdapterStatistics(void *h) { return update(h, TRAN_OK, RECV); }

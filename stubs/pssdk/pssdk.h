@@ -144,6 +144,14 @@ int read_sys(const char *ifname, const char *attr, char *buf, size_t size);	/* /
 /* The protocol driver was installed (1) or uninstalled (0): the opened adapters hear of it (adp.c). */
 void adp_driver_state(int installed);
 
+/* An adapter's threads (adp.c): one to max_threads(), the number of processors up to MAXTH, that
+ * threads_set sets (HNERR_ADAPTER_THREAD_COUNT past them). And the update of its counters: those from
+ * index from up to to, copied from live into shown where the adapter is opened. */
+#define MAXTH 64
+int max_threads(void);
+int threads_set(int *nthreads, int n);
+int stats_take(int opened, uint64_t *shown, uint64_t *live, int from, int to);
+
 /* A user filter over a packet (bpf.c): what its RET returns, 0 where it rejects; a mark in *mark. */
 uint32_t bpf_filter(void *hFtr, const uint8_t *p, uint32_t len, uint32_t *mark);
 
