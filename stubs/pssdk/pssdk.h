@@ -1,8 +1,7 @@
 /* Stand-in for pssdk.dll, the native packet-capture library (and its kernel driver) that the C#
  * components call through DllImport. It is written from those callers (their declarations, comments,
  * PSSDKRES.cs and the enums) and is no copy of the real library: see ../../README.md. This header is
- * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, adp.c, que.c, fadp.c, tcp.c, and the others as
- * they come). */
+ * shared by the stand-in's areas (mgr.c, pkt.c, bpf.c, adp.c, que.c, fadp.c, tcp.c and lb.c). */
 #ifndef PSSDK_H
 #define PSSDK_H
 
@@ -22,6 +21,7 @@ enum {
 	HNERR_CONTROL_NOT_OPENED		= 0x08,
 	HNERR_ADAPTER_NOT_OPENED		= 0x09,
 	HNERR_ADAPTER_ALREADY_OPENED	= 0x0A,
+	HNERR_ADAPTER_OPEN_ERR			= 0x0B,
 	HNERR_ADAPTER_REQ_ERR			= 0x0C,
 	HNERR_ADAPTER_THREAD_COUNT		= 0x10,
 	HNERR_INVALID_HANDLE			= 0x12,
