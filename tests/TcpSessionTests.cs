@@ -216,6 +216,31 @@ namespace dorlaTor.PSSDK.Tests
 		}
 
 		[Fact]
+		public void Tcp_HandlersMayCloseAndDeleteTheirOwnSession()
+		{
+			HNTCPManager Mgr = new HNTCPManager();
+			HNTCPSession Ses = new HNTCPSession();
+			List<string> Log = new List<string>();
+			Func<IntPtr, string> Port = h => { Ses.Handle = h; return Ses.ClientPort + " "; };
+			Mgr.OnSessionConnect += (s, h) => { Log.Add(Port(h) + "connect"); if (Ses.ClientPort == 1002) Mgr.DeleteSession(h); };
+			Mgr.OnClientData += (s, h, Pkt, Data, Size) => { Log.Add(Port(h) + Marshal.PtrToStringAnsi(Data, (int)Size)); if (Ses.ClientPort == 1003) Mgr.CloseSession(h); };
+			Mgr.OnSessionClose += (object s, IntPtr h, ref bool Need) => { Log.Add(Port(h) + "close " + Ses.CloseReason); if (Ses.ClientPort == 1001) { Need = false; Mgr.DeleteSession(h); } };
+			Mgr.OnSessionDelete += (s, h) => Log.Add(Port(h) + "delete");
+			Mgr.OnPacketReturn += (s, Pkt, Reason) => Log.Add("return " + Reason);
+			foreach (ushort P in new ushort[] { 1001, 1003, 1004 })
+				Feed(Mgr.ProcessPacket, C(Syn, 100, 0, "", P), S(Syn | Ack, 500, 101, "", P), C(Ack, 101, 501, "", P));
+			Log.Clear();
+
+			Feed(Mgr.ProcessPacket, S(Rst | Ack, 501, 101, "", 1001), C(Ack, 101, 501, "late", 1001),
+				C(Syn, 100, 0, "", 1002), S(Syn | Ack, 500, 101, "", 1002), C(Ack, 101, 501, "early", 1002), C(Ack, 106, 501, "late", 1002),
+				S(Fin | Ack, 501, 101, "", 1003), C(Fin | Ack, 101, 502, "bye", 1003), C(Ack, 105, 502, "late", 1003), C(Ack, 101, 501, "on", 1004));
+			Assert.Equal(new[] { "1001 close crRecvRst", "1001 delete", "return rrNormal", "1002 connect", "1002 close crManual", "1002 delete", "return rrNormal",
+				"1003 bye", "1003 close crManual", "1003 delete", "return rrNormal", "1004 on" }, Log);
+			Assert.Equal(1, Mgr.SessionsCount);
+			GC.KeepAlive(Mgr);
+		}
+
+		[Fact]
 		public void PssdkTcp_ManagerLimitsClosesAndTimesOutSessions()
 		{
 			P.HNTcpManager Mgr = new P.HNTcpManager { MaxSessionsCount = 1, InvaderMode = true, VirtualMode = true };

@@ -35,7 +35,7 @@ typedef struct {				/* one end of a conversation */
 } side_t;
 
 typedef struct ses {
-	struct ses *next;
+	struct ses *next, *freed;	/* the next in the manager's list; the next deleted one waiting to be freed */
 	int type, state, reason;
 	uint32_t created, last;		/* milliseconds */
 	void *user;
@@ -46,8 +46,8 @@ typedef struct ses {
 
 typedef struct {
 	pthread_mutex_t lock;		/* recursive: a handler may call the manager */
-	ses_t *list;
-	int count, pending, check_ip, check_tcp, invader, virtual;
+	ses_t *list, *dead;			/* the sessions; those deleted while a call is under way */
+	int depth, count, pending, check_ip, check_tcp, invader, virtual;
 	uint32_t max;				/* 0: no limit */
 	CB(on_create, void *, int *);
 	CB(on_connect, void *);
@@ -77,6 +77,21 @@ EXPORT void *TcpMgrCreate(void)
 	pthread_mutexattr_settype(&a, PTHREAD_MUTEX_RECURSIVE);
 	pthread_mutex_init(&m->lock, &a);
 	return m;
+}
+
+/* Each call that may raise handlers holds the lock; a handler may call the manager again, even on its
+ * own session, so a session deleted meanwhile is freed only once the outermost call ends. */
+static void enter(mgr_t *m)
+{
+	pthread_mutex_lock(&m->lock);
+	m->depth++;
+}
+
+static void leave(mgr_t *m)
+{
+	if (!--m->depth)
+		for (ses_t *s; (s = m->dead); free(s)) m->dead = s->freed;
+	pthread_mutex_unlock(&m->lock);
 }
 
 static void free_seg(mgr_t *m, seg_t *g)
@@ -138,10 +153,12 @@ static ses_t **link_of(mgr_t *m, void *s)
 static void drop(mgr_t *m, ses_t *s)
 {
 	ses_t **l = link_of(m, s);
+	if (!l) return;				/* a handler deleted it already */
 	*l = s->next;
 	m->count--;
 	CALL(m, on_delete, s);
-	free(s);
+	s->freed = m->dead;
+	m->dead = s;
 }
 
 /* Closes an open session; it is deleted too unless the close handler clears Need. */
@@ -166,25 +183,25 @@ static void delete_ses(mgr_t *m, ses_t *s)
 EXPORT void TcpMgrCloseSession(void *h, void *s)
 {
 	if (!h) return;
-	pthread_mutex_lock(&MGR(h)->lock);
+	enter(h);
 	if (link_of(h, s)) close_ses(h, s, crManual, 1);
-	pthread_mutex_unlock(&MGR(h)->lock);
+	leave(h);
 }
 
 EXPORT void TcpMgrDeleteSession(void *h, void *s)
 {
 	if (!h) return;
-	pthread_mutex_lock(&MGR(h)->lock);
+	enter(h);
 	if (link_of(h, s)) delete_ses(h, s);
-	pthread_mutex_unlock(&MGR(h)->lock);
+	leave(h);
 }
 
 EXPORT void TcpMgrResetSessions(void *h)
 {
 	if (!h) return;
-	pthread_mutex_lock(&MGR(h)->lock);
+	enter(h);
 	while (MGR(h)->list) delete_ses(h, MGR(h)->list);
-	pthread_mutex_unlock(&MGR(h)->lock);
+	leave(h);
 }
 
 /* Closes (crTimeOut) the open sessions that have had no packet for longer than TimeOut ms. */
@@ -193,12 +210,12 @@ EXPORT void TcpMgrResetOnTimeOut(void *h, int TimeOut)
 	mgr_t *m = h;
 	uint32_t now = now_ms();
 	if (!m) return;
-	pthread_mutex_lock(&m->lock);
+	enter(m);
 	for (ses_t *s = m->list, *next; s; s = next) {
 		next = s->next;
 		if (s->state != tsClosed && now - s->last > (uint32_t)TimeOut) close_ses(m, s, crTimeOut, 1);
 	}
-	pthread_mutex_unlock(&m->lock);
+	leave(m);
 }
 
 /* ---- packets ---- */
@@ -389,6 +406,7 @@ static int take(mgr_t *m, pkt_t *p, const tcp_t *t)
 		a->next = t->seq;
 	}
 	if (s->state == tsCreated && i == 0 && (t->flags & ACK) && b->known) establish(m, s);
+	if (s->state == tsClosed) return TAKEN;	/* its connect handler ended it */
 	if ((int32_t)(t->seq - a->next) > 0) {
 		if (end != t->seq) wait_gap(m, a, p, t);
 		return TAKEN;
@@ -406,10 +424,10 @@ EXPORT void TcpMgrProcessPacket(void *h, void *pkt)
 	tcp_t t;
 	int r;
 	if (!m || !pkt) return;
-	pthread_mutex_lock(&m->lock);
+	enter(m);
 	if ((r = parse(m, pkt, &t)) == rrNormal) r = take(m, pkt, &t);
 	if (r != TAKEN) CALL(m, on_return, pkt, r);
-	pthread_mutex_unlock(&m->lock);
+	leave(m);
 }
 
 /* ---- a session's own calls ---- */
