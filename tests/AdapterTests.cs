@@ -271,7 +271,23 @@ namespace dorlaTor.PSSDK.Tests
 				try { Assert.Equal(HNNetAdapterStateChange.scInterfaceUnbind, Next(States)); }
 				finally { Mgr.InstallProtocol("test"); }
 				Assert.Equal(HNNetAdapterStateChange.scInterfaceBind, Next(States));
+
+				// The cable: the peer's carrier going up and down reaches both faces, a closed adapter hears nothing.
+				P.HNAdapter B = new P.HNAdapter();
+				var Ints = new BlockingCollection<int>();
+				B.OnStateChange += (s, State) => Ints.Add(State);
+				B.ConfigHandle = Cfg.Handle;
+				Assert.Equal(0, B.OpenAdapter());
+				Machine.Sh("ip link set " + Machine.Veth.Peer + " up");
+				Assert.Equal(HNNetAdapterStateChange.scConnect, Next(States));
+				Assert.Equal((int)HNNetAdapterStateChange.scConnect, Next(Ints));
+				B.CloseAdapter();
+				Machine.Sh("ip link set " + Machine.Veth.Peer + " down");
+				Assert.Equal(HNNetAdapterStateChange.scDisconnect, Next(States));
 				A.CloseAdapter();
+				Machine.Sh("ip link set " + Machine.Veth.Peer + " up");
+				Thread.Sleep(300);
+				Assert.Equal(0, States.Count + Ints.Count);
 			}
 		}
 

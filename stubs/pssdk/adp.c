@@ -14,7 +14,7 @@
 /* HNMacFilter */
 enum { mfBroadcast = 1, mfOwnerRecv = 2, mfOwnerAll = 4, mfAll = 8 };
 /* HNNetAdapterStateChange */
-enum { scInterfaceBind = 4, scInterfaceUnbind = 8 };
+enum { scConnect = 1, scDisconnect = 2, scInterfaceBind = 4, scInterfaceUnbind = 8 };
 /* NDIS */
 enum { NdisRequestSetInformation = 1 };
 #define NDIS_STATUS_SUCCESS				0x00000000u
@@ -36,7 +36,7 @@ typedef struct adp {
 	pthread_mutex_t lock;
 	pthread_cond_t cond;
 	void *cfg, *bpf, *rq, *sq;
-	int mac_filter, bpf_active, fast, hiprec, noloop, nthreads, running, opened, stop, async;
+	int mac_filter, bpf_active, fast, hiprec, noloop, nthreads, running, opened, stop, async, carrier;
 	uint32_t pool, pooled;
 	frame_t *head, *tail;
 	int64_t open_time;
@@ -205,12 +205,21 @@ static void *receiver(void *arg)
 	return NULL;
 }
 
-/* Sends what is put into the full list of the send queue, and returns it to the free one. */
+static int connected(adp_t *a);
+
+/* Sends what is put into the full list of the send queue, and returns it to the free one; watches the
+ * interface's carrier and raises OnStateChange when the cable goes (scDisconnect) or comes back
+ * (scConnect). */
 static void *sender(void *arg)
 {
 	adp_t *a = arg;
 	while (!__atomic_load_n(&a->stop, __ATOMIC_RELAXED)) {
 		void *q = a->sq;
+		int c = connected(a);
+		if (c != a->carrier) {
+			a->carrier = c;
+			if (a->on_state) a->on_state(a->p_state, c ? scConnect : scDisconnect);
+		}
 		pkt_t *p = q ? que_take(q, 1, 50) : NULL;
 		if (!q) usleep(50000);
 		if (!p) continue;
@@ -237,6 +246,7 @@ EXPORT int AdpOpenAdapter(void *h)
 		a->ids = 0;
 		a->stop = 0;
 		a->open_time = now_us();
+		a->carrier = connected(a);
 		for (a->running = 0; a->running < a->nthreads; a->running++) pthread_create(&a->th[a->running], NULL, receiver, a);
 		pthread_create(&a->sender, NULL, sender, a);
 		a->opened = 1;
