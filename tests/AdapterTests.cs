@@ -302,8 +302,11 @@ namespace dorlaTor.PSSDK.Tests
 			Queue.MaxPacketSize = 100;
 			Assert.Equal(PSSDKRES.HNERR_OK, Queue.AllocItems());
 			Assert.Equal(300ul, Queue.AllocatedSize);
-			IntPtr[] Items = new IntPtr[4];
-			Assert.Equal((PSSDKRES)3, Queue.GetFreeItems(0, Items, 4));
+			Queue.MaxPacketSize = 200;
+			Assert.Equal(300ul, Queue.AllocatedSize);
+			IntPtr[] Items = { IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, (IntPtr)1 };
+			Assert.Equal(PSSDKRES.HNERR_COUNT_ERR, Queue.GetFreeItems(0, Items, 4));
+			Assert.Equal(IntPtr.Zero, Items[3]);
 			Assert.Equal(IntPtr.Zero, Queue.Get_FreeItem(20));
 			Assert.Equal(0u, Queue.FreeCount);
 
@@ -354,7 +357,7 @@ namespace dorlaTor.PSSDK.Tests
 			Assert.Equal((IntPtr)3, Next(Ended));
 			Queue.ReceiveManyAtOnce = true;
 			IntPtr[] Items = new IntPtr[3];
-			Queue.GetFreeItems(0, Items, 3);
+			Assert.Equal(PSSDKRES.HNERR_OK, Queue.GetFreeItems(0, Items, 3));
 			Queue.ReturnFullItems(Items, 3);
 			Queue.Start();
 			Assert.Equal(Tuple.Create(3u, 3), Next(Many));

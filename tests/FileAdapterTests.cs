@@ -59,12 +59,20 @@ namespace dorlaTor.PSSDK.Tests
 			W.SizeLimit = (uint)Size + 16 + (uint)Dns.Length - 1;
 			Assert.Equal(PSSDKRES.HNERR_FILE_SIZE_LIMIT, Pinned(Dns, p => W.SyncSend(p, (uint)Dns.Length)));
 			Assert.Equal(Size, W.FileSize);
+			Assert.Equal(PSSDKRES.HNERR_ADDR_ERR, W.SyncSend(IntPtr.Zero, 10));
+
+			// A record is cut to the snapshot length in the file's header, whatever MaxPacketSize says now.
+			W.SizeLimit = 0;
+			W.MaxPacketSize = 3000;
+			byte[] Long = Web.Concat(new byte[2500]).ToArray();
+			Assert.Equal(PSSDKRES.HNERR_OK, Pinned(Long, p => W.SyncSend(p, (uint)Long.Length)));
+			Assert.Equal(Size + 16 + 2000, W.FileSize);
 			Assert.Equal(PSSDKRES.HNERR_OK, W.CloseFile());
 			Assert.Equal(Tuple.Create(IntPtr.Zero, 0u), Next(Closed));
 			Assert.False(W.IsOpened);
 
 			string[] Lines = Machine.Sh("tcpdump -r " + File + " -tt -nn").Trim().Split('\n');
-			Assert.Equal(3, Lines.Length);
+			Assert.Equal(4, Lines.Length);
 			Assert.EndsWith("link-type EN10MB (Ethernet), snapshot length 2000", Lines[0]);
 			Assert.InRange(long.Parse(Lines[1].Split(' ')[0].Replace(".", "")), Before, NowUs());
 			Assert.Contains(" IP 10.0.0.1.1000 > 10.0.0.2.53: ", Lines[1]);

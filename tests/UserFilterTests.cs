@@ -132,7 +132,9 @@ drop:	ret #0
 		public void Filter_CheckNamesTheFaultAndItsInstruction()
 		{
 			HNUserFilter Filter = new HNUserFilter();
+			Assert.Equal(-1, Filter.ErrInstruction);
 			Assert.Equal(PSSDKRES.HNERR_NO_PROGRAMM, Filter.CheckFilter());
+			Assert.Equal(-1, Filter.ErrInstruction);
 			var Cases = new[] {
 				new { Prog = new[] { 0x00, 1, 0, 0 }, Err = PSSDKRES.HNERR_NO_RET, At = 0 },
 				new { Prog = new[] { 0x15, 1, 0, 2, 0x06, 0, 0, 0 }, Err = PSSDKRES.HNERR_JMP_TO_LONG, At = 0 },
@@ -157,6 +159,7 @@ drop:	ret #0
 		public void PssdkFilter_BuiltByHandChecksAndRunsOverPackets()
 		{
 			P.HNUserFilter Filter = new P.HNUserFilter();
+			Assert.Equal(-1, Filter.ErrInstruction);
 			Assert.Equal((int)P.Errors.HNERR_NO_PROGRAMM, Filter.CheckFilter());
 			AddDnsProgram((Code, k, jt, jf) => Filter.AddJmp((short)Code, k, (short)jt, (short)jf));
 			Filter.AddCmd(0x00, 1);
@@ -242,6 +245,8 @@ drop:	ret #0
 			Assert.Equal(new[] { "betBpfError HNERR_BPF_CANT_OPEN_FILE 0:0", "betBpfWarning HNERR_BPF_CONST_REDEFINE 2:9" }, Seen);
 			Assert.Equal(PSSDKRES.HNERR_OK, Filter.CompileBPFAsmFromStr("ret #N"));
 			Assert.Equal(2, Check(Filter.CheckPacket, Dns));
+			Assert.Equal(PSSDKRES.HNERR_OK, Filter.CompileBPFAsmFromStr("ld #010\nadd #0x10\nret a"));	// decimal, not octal
+			Assert.Equal(26, Check(Filter.CheckPacket, Dns));
 
 			// Going on reports each error and returns the first; stopping ends at the first.
 			Seen.Clear();

@@ -33,7 +33,7 @@ typedef struct {
 
 #define FTR(h)	((bpf_t *)(h))
 
-EXPORT void *BpfCreate(void) { return calloc(1, sizeof(bpf_t)); }
+EXPORT void *BpfCreate(void) { bpf_t *f = calloc(1, sizeof(bpf_t)); if (f) f->err = -1; return f; }
 
 EXPORT int BpfDestroy(void *h)
 {
@@ -44,7 +44,7 @@ EXPORT int BpfDestroy(void *h)
 
 EXPORT int BpfGetInstructionsCount(void *h) { return h ? FTR(h)->n : 0; }
 EXPORT int BpfGetProgrammSize(void *h) { return h ? 4 + 8 * FTR(h)->n : 0; }
-EXPORT int BpfGetErrInstruction(void *h) { return h ? FTR(h)->err : 0; }
+EXPORT int BpfGetErrInstruction(void *h) { return h ? FTR(h)->err : -1; }
 HANDLE_BOOL(bpf_t, BpfGetUseFastBPF, BpfSetUseFastBPF, fast)
 
 EXPORT void *BpfSetOnBPFAsmError(void *h, int (*cb)(void *, int, int, int, int), void *param)
@@ -102,7 +102,7 @@ static int known(uint16_t c)
 
 static int check(bpf_t *f, const insn_t *p, int n)
 {
-	if (!n) return f->err = 0, HNERR_NO_PROGRAMM;
+	if (!n) return f->err = -1, HNERR_NO_PROGRAMM;
 	for (int i = 0; i < n; i++) {
 		uint16_t c = p[i].code;
 		int res = HNERR_OK;
@@ -362,7 +362,7 @@ static int value(asm_t *a, uint32_t *v)
 	const char *b = a->s;
 	if (isdigit((unsigned char)*a->s)) {
 		char *end;
-		unsigned long long n = strtoull(a->s, &end, 0);
+		unsigned long long n = strtoull(a->s, &end, a->s[0] == '0' && (a->s[1] | 0x20) == 'x' ? 16 : 10);
 		if (n > 0xFFFFFFFFull || isalnum((unsigned char)*end)) return fail(a, HNERR_BPF_ERR, b);
 		a->s = end;
 		*v = (uint32_t)n;

@@ -24,7 +24,7 @@ typedef struct {
 	FILE *f;
 	int mode, automode, bpf_active, fast, medium, swap, nano, stop, thread;
 	void *bpf, *q;
-	uint32_t max, limit;
+	uint32_t max, limit, snap;		/* snap: the snapshot length of the file being written */
 	uint64_t size, ids, live[NSTAT];
 	int64_t open_time;
 	pthread_t th;
@@ -165,6 +165,7 @@ EXPORT int FAdpCreateFileW(void *h, const uint16_t *name)
 	uint32_t hd[HEADER / 4] = { PCAP_US, 2 | 4 << 16, 0, 0, a->max, link_of(a->medium, 0, 1) };
 	if (fwrite(hd, sizeof hd, 1, a->f) != 1 || fflush(a->f)) { close_file(a); return HNERR_WRITE_FILE; }
 	a->size = sizeof hd;
+	a->snap = a->max;
 	return HNERR_OK;
 }
 
@@ -207,13 +208,14 @@ static int mode_check(fadp_t *a, int mode)
 	return a->mode == mode && !a->thread ? HNERR_OK : HNERR_INCOMPATIBLE_MODE;
 }
 
-/* Appends a record of the inc bytes at p (at most the snap length kept) from a packet of size bytes,
- * stamped with time. */
+/* Appends a record of the inc bytes at p (at most the file's snapshot length kept) from a packet of
+ * size bytes, stamped with time. */
 static int write_record(fadp_t *a, const void *p, uint32_t inc, uint32_t size, int64_t time)
 {
 	int r = mode_check(a, fmWrite);
 	if (r != HNERR_OK) return r;
-	if (inc > a->max) inc = a->max;
+	if (!p) return HNERR_ADDR_ERR;
+	if (inc > a->snap) inc = a->snap;
 	uint32_t hd[4] = { time / 1000000, time % 1000000, inc, size < inc ? inc : size };
 	pthread_mutex_lock(&a->lock);
 	if (a->limit && a->size + sizeof hd + inc > a->limit) r = HNERR_FILE_SIZE_LIMIT;

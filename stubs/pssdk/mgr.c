@@ -166,7 +166,8 @@ static int cfg_read(const char *ifname, cfg_t *c)
 		snprintf(link, sizeof link, "/sys/class/net/%s/device/driver", ifname);
 		if ((n = readlink(link, buf, sizeof buf - 1)) > 0) {
 			buf[n] = 0;
-			memmove(buf, strrchr(buf, '/') ? strrchr(buf, '/') + 1 : buf, strlen(buf) + 1);
+			char *s = strrchr(buf, '/');
+			if (s) memmove(buf, s + 1, strlen(s + 1) + 1);
 		} else
 			strcpy(buf, ifname);
 	}

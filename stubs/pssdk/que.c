@@ -14,7 +14,7 @@
 typedef struct {
 	pthread_mutex_t lock;
 	pthread_cond_t cond;
-	uint32_t items, max, allocated;
+	uint32_t items, max, allocated, item_size;	/* allocated items of item_size bytes */
 	pkt_t *all, **list[2];			/* list[0] free, list[1] full */
 	uint32_t n[2];
 	unsigned unblock[2];			/* UnblockWait*: every waiter of that list gives up */
@@ -86,15 +86,18 @@ void que_put(void *h, int full, pkt_t *p)
 	pthread_mutex_unlock(&QUE(h)->lock);
 }
 
-/* The many-at-once forms: up to count items, the first waited for as above. */
-static uint32_t take_many(void *h, int full, int ms, void **pkts, uint32_t count)
+/* The many-at-once forms: count items, the first waited for as above; HNERR_COUNT_ERR where there
+ * are fewer, those taken first in pkts and the rest NULL. */
+static int take_many(void *h, int full, int ms, void **pkts, uint32_t count)
 {
 	uint32_t k = 0;
-	if (!h || !pkts) return 0;
+	if (!h) return HNERR_INVALID_HANDLE;
+	if (!pkts) return HNERR_ADDR_ERR;
 	pthread_mutex_lock(&QUE(h)->lock);
 	while (k < count && (pkts[k] = take(QUE(h), full, k ? 0 : ms))) k++;
 	pthread_mutex_unlock(&QUE(h)->lock);
-	return k;
+	memset(pkts + k, 0, (count - k) * sizeof *pkts);
+	return k < count ? HNERR_COUNT_ERR : HNERR_OK;
 }
 
 static void put_many(void *h, int full, void **pkts, uint32_t count)
@@ -109,8 +112,8 @@ EXPORT void *QueGetFreeItem(void *h, int ms) { return que_take(h, 0, ms); }
 EXPORT void *QueGetFullItem(void *h, int ms) { return que_take(h, 1, ms); }
 EXPORT void QueReturnFreeItem(void *h, void *p) { que_put(h, 0, p); }
 EXPORT void QueReturnFullItem(void *h, void *p) { que_put(h, 1, p); }
-EXPORT uint32_t QueGetFreeItems(void *h, int ms, void **p, uint32_t n) { return take_many(h, 0, ms, p, n); }
-EXPORT uint32_t QueGetFullItems(void *h, int ms, void **p, uint32_t n) { return take_many(h, 1, ms, p, n); }
+EXPORT int QueGetFreeItems(void *h, int ms, void **p, uint32_t n) { return take_many(h, 0, ms, p, n); }
+EXPORT int QueGetFullItems(void *h, int ms, void **p, uint32_t n) { return take_many(h, 1, ms, p, n); }
 EXPORT void QueReturnFreeItems(void *h, void **p, uint32_t n) { put_many(h, 0, p, n); }
 EXPORT void QueReturnFullItems(void *h, void **p, uint32_t n) { put_many(h, 1, p, n); }
 
@@ -204,6 +207,7 @@ EXPORT int QueAllocItems(void *h)
 	q->list[0] = calloc(q->items, sizeof(pkt_t *));
 	q->list[1] = calloc(q->items, sizeof(pkt_t *));
 	q->allocated = q->items;
+	q->item_size = q->max;
 	for (uint32_t i = 0; i < q->items; i++) {
 		q->all[i].max = q->max;
 		q->all[i].data = calloc(1, q->max);
@@ -235,7 +239,7 @@ EXPORT int QueDestroy(void *h)
 /* Sizes take effect at the next AllocItems; the setters answer the value they replace. */
 HANDLE_FIELD(que_t, uint32_t, QueGetItemsCount, QueSetItemsCount, items)
 HANDLE_FIELD(que_t, uint32_t, QueGetMaxPacketSize, QueSetMaxPacketSize, max)
-EXPORT size_t QueGetAllocatedSize(void *h) { return h ? (size_t)QUE(h)->allocated * QUE(h)->max : 0; }
+EXPORT size_t QueGetAllocatedSize(void *h) { return h ? (size_t)QUE(h)->allocated * QUE(h)->item_size : 0; }
 EXPORT uint32_t QueGetFreeCount(void *h) { return h ? QUE(h)->n[0] : 0; }
 EXPORT uint32_t QueGetFullCount(void *h) { return h ? QUE(h)->n[1] : 0; }
 HANDLE_BOOL(que_t, QueGetOrderingById, QueSetOrderingById, ordering)
