@@ -39,7 +39,7 @@ typedef struct adp {
 	int mac_filter, bpf_active, fast, hiprec, noloop, nthreads, running, opened, stop, async, carrier;
 	uint32_t pool, pooled;
 	frame_t *head, *tail;
-	int64_t open_time;
+	int64_t open_time, polled;	/* polled: when the carrier was last read */
 	uint64_t ids, live[NSTAT], shown[NSTAT];
 	pthread_t th[MAXTH], sender;
 	void (*on_begin)(void *, void **); void *p_begin;
@@ -215,10 +215,14 @@ static void *sender(void *arg)
 	adp_t *a = arg;
 	while (!__atomic_load_n(&a->stop, __ATOMIC_RELAXED)) {
 		void *q = a->sq;
-		int c = connected(a);
-		if (c != a->carrier) {
-			a->carrier = c;
-			if (a->on_state) a->on_state(a->p_state, c ? scConnect : scDisconnect);
+		int64_t t = now_us();
+		if (t - a->polled >= 50000) {
+			int c = connected(a);
+			a->polled = t;
+			if (c != a->carrier) {
+				a->carrier = c;
+				if (a->on_state) a->on_state(a->p_state, c ? scConnect : scDisconnect);
+			}
 		}
 		pkt_t *p = q ? que_take(q, 1, 50) : NULL;
 		if (!q) usleep(50000);

@@ -14,7 +14,7 @@
 typedef struct {
 	pthread_mutex_t lock;
 	pthread_cond_t cond;
-	uint32_t items, max, allocated, item_size;	/* allocated items of item_size bytes */
+	uint32_t items, max, allocated;
 	pkt_t *all, **list[2];			/* list[0] free, list[1] full */
 	uint32_t n[2];
 	unsigned unblock[2];			/* UnblockWait*: every waiter of that list gives up */
@@ -207,7 +207,6 @@ EXPORT int QueAllocItems(void *h)
 	q->list[0] = calloc(q->items, sizeof(pkt_t *));
 	q->list[1] = calloc(q->items, sizeof(pkt_t *));
 	q->allocated = q->items;
-	q->item_size = q->max;
 	for (uint32_t i = 0; i < q->items; i++) {
 		q->all[i].max = q->max;
 		q->all[i].data = calloc(1, q->max);
@@ -239,7 +238,7 @@ EXPORT int QueDestroy(void *h)
 /* Sizes take effect at the next AllocItems; the setters answer the value they replace. */
 HANDLE_FIELD(que_t, uint32_t, QueGetItemsCount, QueSetItemsCount, items)
 HANDLE_FIELD(que_t, uint32_t, QueGetMaxPacketSize, QueSetMaxPacketSize, max)
-EXPORT size_t QueGetAllocatedSize(void *h) { return h ? (size_t)QUE(h)->allocated * QUE(h)->item_size : 0; }
+EXPORT size_t QueGetAllocatedSize(void *h) { return h && QUE(h)->allocated ? (size_t)QUE(h)->allocated * QUE(h)->all[0].max : 0; }
 EXPORT uint32_t QueGetFreeCount(void *h) { return h ? QUE(h)->n[0] : 0; }
 EXPORT uint32_t QueGetFullCount(void *h) { return h ? QUE(h)->n[1] : 0; }
 HANDLE_BOOL(que_t, QueGetOrderingById, QueSetOrderingById, ordering)
