@@ -194,8 +194,14 @@ namespace dorlaTor.PSSDK.Tests
 
 			Tx.UpdateAdapterStatistics();
 			Assert.Equal(4ul, Tx.TranWithoutErr64);
+
+			// A disposed adapter is destroyed, closed with it: the wire no longer reaches it.
+			Rx.Dispose();
+			Assert.False(Rx.IsValid);
+			Pinned(Dns, p => Tx.SyncSend(p, (uint)Dns.Length));
+			Thread.Sleep(200);
+			Assert.Empty(Got);
 			Tx.CloseAdapter();
-			Rx.CloseAdapter();
 		}
 
 		[Fact]
@@ -329,6 +335,8 @@ namespace dorlaTor.PSSDK.Tests
 			Assert.Equal(PSSDKRES.HNERR_OK, Queue.FreeItems());
 			Assert.Same(Queue, Next(Deleted));
 			Assert.Equal(0u, Queue.FreeCount);
+			Queue.Dispose();
+			Assert.False(Queue.IsValid);
 		}
 
 		[Fact]

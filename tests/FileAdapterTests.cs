@@ -133,7 +133,12 @@ namespace dorlaTor.PSSDK.Tests
 			Assert.Equal(PSSDKRES.HNERR_INCOMPATIBLE_MODE, W.GetNextPacket(Pkt.Handle));
 			Assert.Equal(PSSDKRES.HNERR_INCOMPATIBLE_MODE, W.RewindFile());
 			R.CloseFile();
-			W.CloseFile();
+
+			// Dispose closes the file that the adapter holds.
+			string Fds = "ls -l /proc/" + System.Diagnostics.Process.GetCurrentProcess().Id + "/fd";
+			Assert.Contains(Temp("other"), Machine.Sh(Fds));
+			W.Dispose();
+			Assert.DoesNotContain(Temp("other"), Machine.Sh(Fds));
 			GC.KeepAlive(Filter);
 		}
 

@@ -216,6 +216,14 @@ namespace dorlaTor.PSSDK.Tests
 			Assert.Equal(PSSDKRES.HNERR_OK, A.OpenAdapter());
 			Assert.Equal(PSSDKRES.HNERR_ADAPTER_ALREADY_OPENED, A.OpenAdapter());
 			Assert.Equal(PSSDKRES.HNERR_OK, A.CloseAdapter());
+
+			// Dispose closes an opened adapter: its sockets on lo go.
+			Func<int> Sockets = () => System.IO.File.ReadAllLines("/proc/net/packet").Length;
+			int Before = Sockets();
+			Assert.Equal(PSSDKRES.HNERR_OK, A.OpenAdapter());
+			Assert.True(Sockets() > Before);
+			A.Dispose();
+			Assert.Equal(Before, Sockets());
 		}
 
 		[Fact]

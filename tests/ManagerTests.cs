@@ -35,6 +35,8 @@ namespace dorlaTor.PSSDK.Tests
 			Assert.True(Mgr.WanMonitorState);
 			Mgr.WanMonitorState = false;
 			Assert.False(Mgr.WanMonitorState);
+			Mgr.Dispose();
+			Assert.False(Mgr.IsValid);
 		}
 
 		[Fact]

@@ -212,7 +212,8 @@ namespace dorlaTor.PSSDK.Tests
 			Assert.Equal(0, Mgr.SessionsCount);
 			Assert.Equal(new[] { "return rrNormal", "1001 close crTimeOut", "1001 delete", "1002 close crManual", "1002 delete",
 				"1004 connect", "mid", "1004 close crManual", "1004 delete" }, Log);
-			GC.KeepAlive(Mgr);
+			Mgr.Dispose();
+			Assert.False(Mgr.IsValid);
 		}
 
 		[Fact]

@@ -76,6 +76,8 @@ drop:	ret #0
 			Assert.Equal(PSSDKRES.HNERR_OK, Filter.CompileToFastBPF());
 			Assert.Equal(0xFFFF, Check(Filter.CheckPacket, Dns));
 			Assert.Equal(0, Check(Filter.CheckPacket, Web));
+			Filter.Dispose();
+			Assert.False(Filter.IsValid);
 		}
 
 		[Fact]

@@ -160,8 +160,8 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		~HNAdapter()
 		{
-			// The finalizer is the only place the native adapter object is destroyed. Dispose
-			// releases only the designer container.
+			// Dispose destroys the native adapter object; the finalizer does it for one never
+			// disposed.
 			if(hAdp != IntPtr.Zero)
 			{
 				AdpDestroy(hAdp);
@@ -828,16 +828,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnThreadBegin(IntPtr Param, ref IntPtr ThParam)
 		{
-			// A copy-free null check is used, so a handler removed on another thread between the
-			// check and the call can cause a NullReferenceException.
-			if(OnThreadBegin != null)
-				OnThreadBegin(this, ref ThParam);
+			OnThreadBegin?.Invoke(this, ref ThParam);
 		}
 
 		private void DoOnThreadEnd(IntPtr Param, IntPtr ThParam)
 		{
-			if(OnThreadEnd != null)
-				OnThreadEnd(this, ThParam);
+			OnThreadEnd?.Invoke(this, ThParam);
 		}
 
 		/// <summary>
@@ -847,14 +843,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnPacketReceive(IntPtr Param, IntPtr ThParam, IntPtr hPacket, IntPtr pPacketData, uint IncPacketSize)
 		{
-			if(OnPacketReceive != null)
-				OnPacketReceive(this, ThParam, hPacket, pPacketData, IncPacketSize);
+			OnPacketReceive?.Invoke(this, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		private void DoOnAsyncSend(IntPtr Param, IntPtr Key, uint Count)
 		{
-			if(OnAsyncSend != null)
-				OnAsyncSend(this, Key, Count);
+			OnAsyncSend?.Invoke(this, Key, Count);
 		}
 
 		/// <summary>
@@ -863,14 +857,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnStateChange(IntPtr Param, int State)
 		{
-			if(OnStateChange != null)
-				OnStateChange(this, (HNNetAdapterStateChange)State);
+			OnStateChange?.Invoke(this, (HNNetAdapterStateChange)State);
 		}
 
 		private void DoOnStatistics(IntPtr Param,int StatisticsType,ref Int64 pValue)
 		{
-			if(OnStatistics != null)
-				OnStatistics(this, (HNStatisticsType)StatisticsType,ref pValue);
+			OnStatistics?.Invoke(this, (HNStatisticsType)StatisticsType,ref pValue);
 		}
 
 		/// <summary>
@@ -879,8 +871,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnAsyncRequest(IntPtr Param,IntPtr Key,int RequestType,UInt32 Oid,IntPtr pBuffer,UInt32 BufferSize,UInt32 BytesUsed,UInt32 BytesNeeded,UInt32 NdisStatus)
 		{
-			if(OnAsyncRequest != null)
-				OnAsyncRequest(this, Key, (NDIS_REQUEST_TYPE)RequestType,
+			OnAsyncRequest?.Invoke(this, Key, (NDIS_REQUEST_TYPE)RequestType,
 												   Oid, pBuffer, BufferSize, BytesUsed, BytesNeeded, (NDIS_STATUS)NdisStatus);
 		}
 		#endregion
@@ -904,12 +895,17 @@ namespace dorlaTor.PSSDK
 		/// false otherwise, i.e. when it is being called from the Garbage Collector</param>
 		protected override void Dispose( bool disposing )
 		{
-			// The native handle is not released on this path; only the designer container is.
+			// ~HNAdapter destroys the native adapter of one never disposed.
 			if( disposing )
 			{
 				if (components != null) 
 				{
 					components.Dispose();
+				}
+				if(hAdp != IntPtr.Zero)
+				{
+					AdpDestroy(hAdp);
+					hAdp = IntPtr.Zero;
 				}
 			}
 			base.Dispose( disposing );

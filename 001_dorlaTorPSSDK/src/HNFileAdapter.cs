@@ -73,8 +73,8 @@ namespace dorlaTor.PSSDK
 		// Destructor
 		~HNFileAdapter()
 		{
-			// The handle is destroyed only if creation succeeded, and only from the finalizer.
-			// Dispose leaves it to this path.
+			// The handle is destroyed only if creation succeeded, here for an adapter never
+			// disposed.
 			if(hFAdp != IntPtr.Zero)
 				HNFileAdapter.FAdpDestroy(hFAdp);
 		}
@@ -609,26 +609,22 @@ namespace dorlaTor.PSSDK
 		{
 			// With no subscribers the callback returns without doing anything. Handlers run on
 			// whatever thread the native library calls from, not necessarily the UI thread.
-			if (OnThreadBeginEvent != null)
-				OnThreadBeginEvent(this, ref ThParam);
+			OnThreadBeginEvent?.Invoke(this, ref ThParam);
 		}
 
 		private void DoOnThreadEnd(IntPtr Param, IntPtr ThParam)
 		{
-			if (OnThreadEndEvent != null)
-				OnThreadEndEvent(this, ThParam);
+			OnThreadEndEvent?.Invoke(this, ThParam);
 		}
 
 		private void DoOnPacketReceive(IntPtr Param, IntPtr ThParam, IntPtr hPacket, IntPtr pPacketData, uint IncPacketSize)
 		{
-			if (OnPacketReceiveEvent != null)
-				OnPacketReceiveEvent(this, ThParam, hPacket, pPacketData, IncPacketSize);
+			OnPacketReceiveEvent?.Invoke(this, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		private void DoOnFileClose(IntPtr Param, IntPtr ThParam, uint Result)
 		{
-			if (OnFileCloseEvent != null)
-				OnFileCloseEvent(this, ThParam, Result);
+			OnFileCloseEvent?.Invoke(this, ThParam, Result);
 		}
 
 		#endregion
@@ -647,13 +643,16 @@ namespace dorlaTor.PSSDK
 		// Release managed resources
 		protected override void Dispose( bool disposing )
 		{
-			// Only the designer container is released here. The native adapter handle is released
-			// in the finalizer.
 			if( disposing )
 			{
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				if(hFAdp != IntPtr.Zero)
+				{
+					HNFileAdapter.FAdpDestroy(hFAdp);
+					hFAdp = IntPtr.Zero;
 				}
 			}
 			base.Dispose( disposing );

@@ -48,8 +48,7 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// The native adapter is destroyed only from the finalizer. Dispose does not release it, so
-		/// the handle lives until this object is collected.
+		/// Dispose destroys the native adapter; the finalizer does it for one never disposed.
 		/// </summary>
 		~HNLBAdapter()
 		{
@@ -62,13 +61,16 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			// Only designer-owned components are released here; the native adapter handle is left
-			// alone.
 			if( disposing )
 			{
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				if(hLbAdp != IntPtr.Zero)
+				{
+					LbAdpDestroy(hLbAdp);
+					hLbAdp = IntPtr.Zero;
 				}
 			}
 			
@@ -976,8 +978,7 @@ namespace dorlaTor.PSSDK
 			// The handler's ThParam is passed by ref through to the native ref parameter. A value
 			// a handler assigns here is what the library hands back as ThParam in the later
 			// callbacks for that thread.
-			if(OnThreadBegin != null)
-				OnThreadBegin(this, ref ThParam);
+			OnThreadBegin?.Invoke(this, ref ThParam);
 		}
 
 		/// <summary>
@@ -989,8 +990,7 @@ namespace dorlaTor.PSSDK
 			IntPtr ThParam
 			)
 		{
-			if(OnThreadEnd != null)
-				OnThreadEnd(this, ThParam);
+			OnThreadEnd?.Invoke(this, ThParam);
 		}
 
 		private void DoOnPacketReceive(
@@ -1004,8 +1004,7 @@ namespace dorlaTor.PSSDK
 			// This runs inside the native callback. pPacketData points into library memory that is
 			// only known to be valid during this call, so handlers should copy the data out rather
 			// than keep the pointer.
-			if(OnPacketReceive != null)
-				OnPacketReceive(
+			OnPacketReceive?.Invoke(
 					this, 
 					ThParam, 
 					hPacket,
@@ -1023,8 +1022,7 @@ namespace dorlaTor.PSSDK
 		{
 			// The int direction is cast without validation, so an unrecognised native value
 			// reaches handlers as an undefined HNLBDirection.
-			if(OnConnect != null)
-				OnConnect(
+			OnConnect?.Invoke(
 					this, 
 					ThParam, 
 					hLBSession,
@@ -1041,8 +1039,7 @@ namespace dorlaTor.PSSDK
 			)
 		{
 			// Same unchecked direction cast as DoOnConnect.
-			if(OnDisconnect != null)
-				OnDisconnect(
+			OnDisconnect?.Invoke(
 					this, 
 					ThParam, 
 					hLBSession,
@@ -1062,8 +1059,7 @@ namespace dorlaTor.PSSDK
 		{
 			// pData and DataLength describe library-owned memory, and Pid is the owning process as
 			// the library reports it. Get_ProcessNameByID can resolve that Pid to a name.
-			if(OnTcpPktReceive != null)
-				OnTcpPktReceive(
+			OnTcpPktReceive?.Invoke(
 					this, 
 					ThParam, 
 					hLBSession,
@@ -1086,8 +1082,7 @@ namespace dorlaTor.PSSDK
 		{
 			// UDP has no session, so this passes the hosts handle where the TCP callback passes a
 			// session handle. Otherwise it mirrors DoOnTcpPktReceive.
-			if(OnUdpPktReceive != null)
-				OnUdpPktReceive(
+			OnUdpPktReceive?.Invoke(
 					this, 
 					ThParam, 
 					hLBHosts,

@@ -109,8 +109,7 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// MgrDestroy is called only here, in the finalizer, not in Dispose. The native manager
-		/// therefore lives until this object is finalized.
+		/// Dispose calls MgrDestroy; the finalizer does it for a manager never disposed.
 		/// </summary>
 		~HNPSManager()
 		{
@@ -258,9 +257,7 @@ namespace dorlaTor.PSSDK
 		{
 			// With no subscriber, the change is dropped. Handlers get the raw config handle, which
 			// can be assigned to HNAdapterConfig.Handle to read its details.
-			if ( OnConfigChange != null ) {
-				OnConfigChange( this, hConfig, (HNAdapterConfigChange)ChangeType );
-			}
+			OnConfigChange?.Invoke( this, hConfig, (HNAdapterConfigChange)ChangeType );
 		}
 
 
@@ -272,6 +269,10 @@ namespace dorlaTor.PSSDK
 				if (components != null)
 				{
 					components.Dispose();
+				}
+				if ( IntPtr.Zero != hMgr ) {
+					MgrDestroy( hMgr );
+					hMgr = IntPtr.Zero;
 				}
 			}
 			base.Dispose( disposing );

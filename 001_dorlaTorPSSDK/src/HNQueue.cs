@@ -214,6 +214,11 @@ namespace dorlaTor.PSSDK
 				{
 					components.Dispose();
 				}
+				if ( hQue != IntPtr.Zero )
+				{
+					HNQueue.QueDestroy( hQue );
+					hQue = IntPtr.Zero;
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -417,8 +422,7 @@ namespace dorlaTor.PSSDK
 		{
 			// With no subscriber the call returns immediately and ThParam is left as native code
 			// passed it.
-			if ( OnThreadBegin != null )
-				OnThreadBegin( this, ref ThParam );
+			OnThreadBegin?.Invoke( this, ref ThParam );
 		}
       
 		/// <summary>
@@ -426,8 +430,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnThreadEnd(System.IntPtr Param, System.IntPtr ThParam)
 		{
-			if ( OnThreadEnd != null )
-				OnThreadEnd( this, ThParam );
+			OnThreadEnd?.Invoke( this, ThParam );
 		}
 
 		private void DoOnPacketReceive( System.IntPtr Param, System.IntPtr ThParam,
@@ -435,8 +438,7 @@ namespace dorlaTor.PSSDK
 		{
 			// Raised on a queue worker thread. The handles and data pointers are native memory
 			// that is valid only while native code lends them.
-			if ( OnPacketReceive != null )
-				OnPacketReceive( this, ThParam, hPacket, pPacketData, IncPacketSize );
+			OnPacketReceive?.Invoke( this, ThParam, hPacket, pPacketData, IncPacketSize );
 		}
       
 		/// <summary>
@@ -444,15 +446,13 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnPacketsReceive( System.IntPtr Param, System.IntPtr ThParam, System.IntPtr[] hPackets, uint Count )
 		{
-			if ( OnPacketsReceive != null )
-				OnPacketsReceive( this, ThParam, hPackets, Count );
+			OnPacketsReceive?.Invoke( this, ThParam, hPackets, Count );
 		}
       
 		private void DoOnDeleteItems( System.IntPtr Param )
 		{
 			// Param is not forwarded; subscribers receive only this queue as sender.
-			if ( OnDeleteItems != null )
-				OnDeleteItems( this );
+			OnDeleteItems?.Invoke( this );
 		}
 		#endregion
 	};

@@ -17,6 +17,11 @@ namespace dorlaTor.PSSDK
 			{
 				components.Dispose();
 			}
+			if (disposing && this.hTcpMgr != System.IntPtr.Zero)
+			{
+				TcpMgrDestroy(this.hTcpMgr);
+				this.hTcpMgr = System.IntPtr.Zero;
+			}
 			base.Dispose(disposing);
 		}
 

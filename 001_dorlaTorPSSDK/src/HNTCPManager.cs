@@ -209,8 +209,7 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// The native manager is released only here, in the finalizer. Dispose does not release it,
-		/// so the handle stays alive until the object is collected.
+		/// Dispose releases the native manager; the finalizer does it for one never disposed.
 		/// </summary>
 		~HNTCPManager()
 		{
@@ -310,18 +309,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnSessionCreate(System.IntPtr Param, System.IntPtr hTcpSession, ref bool Need)
 		{
-			if (this.OnSessionCreateEvent != null)
-			{
-				this.OnSessionCreateEvent(this, hTcpSession, ref Need);
-			}
+			this.OnSessionCreateEvent?.Invoke(this, hTcpSession, ref Need);
 		}
 
 		private void DoOnSessionConnect(System.IntPtr Param, System.IntPtr hTcpSession)
 		{
-			if (this.OnSessionConnectEvent != null)
-			{
-				this.OnSessionConnectEvent(this, hTcpSession);
-			}
+			this.OnSessionConnectEvent?.Invoke(this, hTcpSession);
 		}
 
 		/// <summary>
@@ -330,18 +323,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnClientData(System.IntPtr Param, System.IntPtr hTcpSession, System.IntPtr hPacket, System.IntPtr pData, uint DataSize)
 		{
-			if (this.OnClientDataEvent != null)
-			{
-				this.OnClientDataEvent(this, hTcpSession, hPacket, pData, DataSize);
-			}
+			this.OnClientDataEvent?.Invoke(this, hTcpSession, hPacket, pData, DataSize);
 		}
 
 		private void DoOnServerData(System.IntPtr Param, System.IntPtr hTcpSession, System.IntPtr hPacket, System.IntPtr pData, uint DataSize)
 		{
-			if (this.OnServerDataEvent != null)
-			{
-				this.OnServerDataEvent(this, hTcpSession, hPacket, pData, DataSize);
-			}
+			this.OnServerDataEvent?.Invoke(this, hTcpSession, hPacket, pData, DataSize);
 		}
 
 		/// <summary>
@@ -349,28 +336,19 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnSessionClose(System.IntPtr Param, System.IntPtr hTcpSession, ref bool Need)
 		{
-			if (this.OnSessionCloseEvent != null)
-			{
-				this.OnSessionCloseEvent(this, hTcpSession, ref Need);
-			}
+			this.OnSessionCloseEvent?.Invoke(this, hTcpSession, ref Need);
 		}
 
 		private void DoOnSessionDelete(System.IntPtr Param, System.IntPtr hTcpSession)
 		{
-			if (this.OnSessionDeleteEvent != null)
-			{
-				this.OnSessionDeleteEvent(this, hTcpSession);
-			}
+			this.OnSessionDeleteEvent?.Invoke(this, hTcpSession);
 		}
 
 		private void DoOnPacketReturn(System.IntPtr Param, System.IntPtr hPacket, int Reason)
 		{
-			if (this.OnPacketReturnEvent != null)
-			{
-				// The int is cast without any range check. A value with no matching enum member
-				// still comes through as that number.
-				this.OnPacketReturnEvent(this, hPacket, (HNTcpReturnReason)Reason);
-			}
+			// The int is cast without any range check. A value with no matching enum member
+			// still comes through as that number.
+			this.OnPacketReturnEvent?.Invoke(this, hPacket, (HNTcpReturnReason)Reason);
 		}
 	}
 }

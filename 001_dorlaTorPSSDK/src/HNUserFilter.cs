@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace dorlaTor.PSSDK
 {
 	/// <summary>
-	/// Wraps one native filter handle, created in the constructor and released in the finalizer.
+	/// Wraps one native filter handle, created in the constructor and released by Dispose or the finalizer.
 	/// Every member passes that handle straight to pssdk.dll.
 	/// </summary>
 	public class HNUserFilter : System.ComponentModel.Component
@@ -89,8 +89,7 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// The native filter is released only here, on the finalizer thread. Dispose does not
-		/// destroy it.
+		/// Releases the native filter of one never disposed, on the finalizer thread.
 		/// </summary>
 		~HNUserFilter()
 		{
@@ -302,6 +301,11 @@ namespace dorlaTor.PSSDK
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				if (hFtr != IntPtr.Zero)
+				{
+					BpfDestroy(hFtr);
+					hFtr = IntPtr.Zero;
 				}
 			}
 			base.Dispose( disposing );

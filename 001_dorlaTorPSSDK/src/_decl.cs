@@ -39,8 +39,8 @@ namespace dorlaTor.PSSDK
 		public void Deserialize(HNUserFilter BpfObj)
 		{
 			int FilterSize = BpfObj.InstructionsCount;
-			// An empty program leaves Instructions and CommandCount as they were.
-			if(FilterSize == 0) return;
+			// An empty program leaves no instructions.
+			if(FilterSize == 0) { CommandCount = 0; Instructions = new HNBPF_INSTRUCTION[0]; return; }
 
 			Instructions = new HNBPF_INSTRUCTION[FilterSize];
 			MemoryStream FilterStream = new MemoryStream();

@@ -288,7 +288,7 @@ EXPORT int AdpCloseAdapter(void *h)
 	return HNERR_OK;
 }
 
-/* The finalizer destroys it: no callback any more. */
+/* Dispose or the finalizer destroys it: no callback any more. */
 EXPORT int AdpDestroy(void *h)
 {
 	if (!h) return HNERR_INVALID_HANDLE;

@@ -187,7 +187,7 @@ EXPORT int FAdpCloseFile(void *h)
 	return HNERR_OK;
 }
 
-/* The finalizer destroys it: no callback any more. */
+/* Dispose or the finalizer destroys it: no callback any more. */
 EXPORT int FAdpDestroy(void *h)
 {
 	fadp_t *a = h;

@@ -370,7 +370,7 @@ EXPORT int LbAdpCloseAdapter(void *h)
 	return HNERR_OK;
 }
 
-/* The finalizer destroys it: no callback any more. */
+/* Dispose or the finalizer destroys it: no callback any more. */
 EXPORT int LbAdpDestroy(void *h)
 {
 	lb_t *a = h;

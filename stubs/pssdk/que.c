@@ -224,7 +224,7 @@ EXPORT int QueFreeItems(void *h)
 	return HNERR_OK;
 }
 
-/* The finalizer destroys it: no callback any more. */
+/* Dispose or the finalizer destroys it: no callback any more. */
 EXPORT int QueDestroy(void *h)
 {
 	if (!h) return HNERR_INVALID_HANDLE;
