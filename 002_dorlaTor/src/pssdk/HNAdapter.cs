@@ -455,20 +455,12 @@ namespace pssdk
         /// </summary>
         private void DoOnThreadBegin(Int32 Param, ref Int32 ThParam)
         {
-            // Without a subscriber the native callback returns immediately; the check and invoke
-            // read the field twice, so an unsubscribe between them on another thread can make the
-            // invoke see null.
-            if (OnThreadBegin != null)
-            {
-                OnThreadBegin(this, ref ThParam);
-            }
+            // Without a subscriber the native callback returns immediately.
+            OnThreadBegin?.Invoke(this, ref ThParam);
         }
         private void DoOnThreadEnd(Int32 Param, Int32 ThParam)
         {
-            if (OnThreadEnd != null)
-            {
-                OnThreadEnd(this, ThParam);
-            }
+            OnThreadEnd?.Invoke(this, ThParam);
         }
         /// <summary>
         /// hPacket and pPacketData point into native memory; the handler should copy the data
@@ -476,34 +468,22 @@ namespace pssdk
         /// </summary>
         private void DoOnPacketReceive(Int32 Param, Int32 ThParam, IntPtr hPacket, IntPtr pPacketData, Int32 IncPacketSize)
         {
-            if (OnPacketReceive != null)
-            {
-                OnPacketReceive(this, ThParam, hPacket, pPacketData, IncPacketSize);
-            }
+            OnPacketReceive?.Invoke(this, ThParam, hPacket, pPacketData, IncPacketSize);
         }
         private void DoOnAsyncSend(Int32 Param, Int32 Key, Int32 Count)
         {
-            if (OnAsyncSend != null)
-            {
-                OnAsyncSend(this, Key, Count);
-            }
+            OnAsyncSend?.Invoke(this, Key, Count);
         }
         private void DoOnStateChange(Int32 Param, Int32 State)
         {
-            if (OnStateChange != null)
-            {
-                OnStateChange(this, State);
-            }
+            OnStateChange?.Invoke(this, State);
         }
         /// <summary>
         /// pValue is passed by ref so a handler can read or change the 64-bit statistic in place.
         /// </summary>
         private void DoOnStatistics(Int32 Param, Int32 StatisticsType, ref System.Int64 pValue)
         {
-            if (OnStatistics != null)
-            {
-                OnStatistics(this, StatisticsType, ref pValue);
-            }
+            OnStatistics?.Invoke(this, StatisticsType, ref pValue);
         }
     }
 }

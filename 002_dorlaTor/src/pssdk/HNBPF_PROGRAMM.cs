@@ -33,7 +33,7 @@ using System.IO;
       public void Deserialize(HNUserFilter BpfObj)
       {
         int cnt = BpfObj.InstructionsCount;
-        if (cnt == 0) return;
+        if (cnt == 0) { CommandCount = 0; Instructions = new HNBPF_INSTRUCTION[0]; return; }
         // The array is sized from InstructionsCount, while CommandCount is read back from the
         // serialized data, so the two come from separate sources.
         Instructions = new HNBPF_INSTRUCTION[cnt];

@@ -145,7 +145,7 @@ using System.Runtime.InteropServices;
       /// </summary>
       private void DoOnConfigChange(int Param, IntPtr hConfig, int ChangeType)
       {
-        if(OnConfigChange!=null) OnConfigChange(this, hConfig, ChangeType);
+        OnConfigChange?.Invoke(this, hConfig, ChangeType);
       }
 
       private delegate void CallBackOnConfigChange(int Param, IntPtr hConfig, int ChangeType);

@@ -209,11 +209,11 @@ using System.Runtime.InteropServices;
         /// </summary>
         private void DoOnThreadBegin(int Param, ref int ThParam)
         {
-          if(OnThreadBegin!=null) OnThreadBegin(this, ref ThParam);
+          OnThreadBegin?.Invoke(this, ref ThParam);
         }
         private void DoOnThreadEnd(int Param, int ThParam)
         {
-          if(OnThreadEnd!=null) OnThreadEnd(this, ThParam);
+          OnThreadEnd?.Invoke(this, ThParam);
         }
         /// <summary>
         /// Called on the queue's worker thread for every packet; hPacket and pPacketData point into
@@ -221,7 +221,7 @@ using System.Runtime.InteropServices;
         /// </summary>
         private void DoOnPacketReceive(int Param, int ThParam, IntPtr hPacket, IntPtr pPacketData, int IncPacketSize)
         {
-          if(OnPacketReceive!=null) OnPacketReceive(this, ThParam, hPacket, pPacketData, IncPacketSize);
+          OnPacketReceive?.Invoke(this, ThParam, hPacket, pPacketData, IncPacketSize);
         }
         /// <summary>
         /// Raised when the native queue releases its items, after which item handles from that
@@ -229,7 +229,7 @@ using System.Runtime.InteropServices;
         /// </summary>
         private void DoOnDeleteItems(int Param)
         {
-          if(OnDeleteItems!=null) OnDeleteItems(this);
+          OnDeleteItems?.Invoke(this);
         }
 
         /// <summary>

@@ -370,18 +370,12 @@ namespace pssdk
 		/// </summary>
 		private void DoOnSessionCreate(int Param, IntPtr hTcpSession, ref bool Need)
 		{
-			if (sessionCreateHandler != null)
-			{
-				sessionCreateHandler(this, hTcpSession, ref Need);
-			}
+			sessionCreateHandler?.Invoke(this, hTcpSession, ref Need);
 		}
 
 		private void DoOnSessionConnect(int Param, IntPtr hTcpSession)
 		{
-			if (sessionConnectHandler != null)
-			{
-				sessionConnectHandler(this, hTcpSession);
-			}
+			sessionConnectHandler?.Invoke(this, hTcpSession);
 		}
 
 		/// <summary>
@@ -390,18 +384,12 @@ namespace pssdk
 		/// </summary>
 		private void DoOnClientData(int Param, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, int DataSize)
 		{
-			if (clientDataHandler != null)
-			{
-				clientDataHandler(this, hTcpSession, pData, DataSize);
-			}
+			clientDataHandler?.Invoke(this, hTcpSession, pData, DataSize);
 		}
 
 		private void DoOnServerData(int Param, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, int DataSize)
 		{
-			if (serverDataHandler != null)
-			{
-				serverDataHandler(this, hTcpSession, pData, DataSize);
-			}
+			serverDataHandler?.Invoke(this, hTcpSession, pData, DataSize);
 		}
 
 		/// <summary>
@@ -409,26 +397,17 @@ namespace pssdk
 		/// </summary>
 		private void DoOnSessionClose(int Param, IntPtr hTcpSession, ref bool Need)
 		{
-			if (sessionCloseHandler != null)
-			{
-				sessionCloseHandler(this, hTcpSession, ref Need);
-			}
+			sessionCloseHandler?.Invoke(this, hTcpSession, ref Need);
 		}
 
 		private void DoOnSessionDelete(int Param, IntPtr hTcpSession)
 		{
-			if (sessionDeleteHandler != null)
-			{
-				sessionDeleteHandler(this, hTcpSession);
-			}
+			sessionDeleteHandler?.Invoke(this, hTcpSession);
 		}
 
 		private void DoOnPacketReturn(int Param, IntPtr hPacket, int Reason)
 		{
-			if (packetReturnHandler != null)
-			{
-				packetReturnHandler(this, hPacket, Reason);
-			}
+			packetReturnHandler?.Invoke(this, hPacket, Reason);
 		}
 
 		/// <summary>

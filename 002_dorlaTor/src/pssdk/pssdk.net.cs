@@ -642,60 +642,42 @@ namespace pssdk
 		//OnThreadBegin
 		private void DoOnThreadBegin(Int32 Param, ref Int32 ThParam)
 		{
-			if (OnThreadBegin != null)
-			{
-				// ThParam is passed by reference so a subscriber can set a per-thread value. The
-				// native side then hands that value back as ThParam in later callbacks on the same
-				// capture thread. If no subscriber is attached, the value is left as received.
-				OnThreadBegin(this, ref ThParam);
-			}
+			// ThParam is passed by reference so a subscriber can set a per-thread value. The
+			// native side then hands that value back as ThParam in later callbacks on the same
+			// capture thread. If no subscriber is attached, the value is left as received.
+			OnThreadBegin?.Invoke(this, ref ThParam);
 		}
 
 		//OnThreadEnd
 		private void DoOnThreadEnd(Int32 Param, Int32 ThParam)
 		{
-			if (OnThreadEnd != null)
-			{
-				OnThreadEnd(this, ThParam);
-			}
+			OnThreadEnd?.Invoke(this, ThParam);
 		}
 
 		//OnConnect
 		private void DoOnConnect(Int32 Param, Int32 ThParam, IntPtr hLBSession, IntPtr hLBHosts, Int32 Direction)
 		{
-			if (OnConnect != null)
-			{
-				OnConnect(this, ThParam, hLBSession, hLBHosts, Direction);
-			}
+			OnConnect?.Invoke(this, ThParam, hLBSession, hLBHosts, Direction);
 		}
 
 		//OnDisconnect
 		private void DoOnDisconnect(Int32 Param, Int32 ThParam, IntPtr hLBSession, Int32 Direction)
 		{
-			if (OnDisconnect != null)
-			{
-				OnDisconnect(this, ThParam, hLBSession, Direction);
-			}
+			OnDisconnect?.Invoke(this, ThParam, hLBSession, Direction);
 		}
 
 		//OnTcpPktReceive
 		private void DoOnTcpPktReceive(Int32 Param, Int32 ThParam, IntPtr hLBSession, Int32 Direction, Int32 Pid, IntPtr hPacket, IntPtr pData, Int32 DataLength)
 		{
-			if (OnTcpPktReceive != null)
-			{
-				// hPacket, pData and the handles are native pointers valid during the callback.
-				// The subscriber gets them raw, with DataLength as the only bound on pData.
-				OnTcpPktReceive(this, ThParam, hLBSession, Direction, Pid, hPacket, pData, DataLength);
-			}
+			// hPacket, pData and the handles are native pointers valid during the callback.
+			// The subscriber gets them raw, with DataLength as the only bound on pData.
+			OnTcpPktReceive?.Invoke(this, ThParam, hLBSession, Direction, Pid, hPacket, pData, DataLength);
 		}
 
 		//OnUdpPktReceive
 		private void DoOnUdpPktReceive(Int32 Param, Int32 ThParam, IntPtr hLBHosts, Int32 Direction, Int32 Pid, IntPtr hPacket, IntPtr pData, Int32 DataLength)
 		{
-			if (OnUdpPktReceive != null)
-			{
-				OnUdpPktReceive(this, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
-			}
+			OnUdpPktReceive?.Invoke(this, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
 		}
 
         #endregion

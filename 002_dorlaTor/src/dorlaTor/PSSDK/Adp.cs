@@ -60,8 +60,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnThreadBegin(object sender, ref IntPtr ThParam)
     {
-      if (evThreadBegin != null)
-        evThreadBegin(sender, ref ThParam);
+      evThreadBegin?.Invoke(sender, ref ThParam);
     }
 
     private event OnThreadEndEventHandler evThreadEnd;
@@ -75,8 +74,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnThreadEnd(object sender, IntPtr ThParam)
     {
-      if (evThreadEnd != null)
-        evThreadEnd(sender, ThParam);
+      evThreadEnd?.Invoke(sender, ThParam);
     }
 
     private event OnPacketReceiveEventHandler evPacketReceive;
@@ -94,8 +92,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnPacketReceive(object sender, IntPtr ThParam, IntPtr hPacket, IntPtr pPacketData, uint IncPacketSize)
     {
-      if (evPacketReceive != null)
-        evPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
+      evPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
     }
     
     private event OnAsyncSendEventHandler evAsyncSend;
@@ -109,8 +106,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnAsyncSend(object sender, IntPtr Key, uint Count)
     {
-      if (evAsyncSend != null)
-        evAsyncSend(sender, Key, Count);
+      evAsyncSend?.Invoke(sender, Key, Count);
     }
 
     private event OnStateChangeEventHandler evStateChange;
@@ -124,8 +120,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnStateChange(object sender, HNNetAdapterStateChange State)
     {
-      if (evStateChange != null)
-        evStateChange(sender, State); 
+      evStateChange?.Invoke(sender, State); 
     }
 
     private event OnStatisticsEventHandler evStatistics;
@@ -143,8 +138,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnStatistics(object sender, HNStatisticsType StatisticsType, ref Int64 pValue)
     {
-      if (evStatistics != null)
-        evStatistics(sender, StatisticsType, ref pValue);
+      evStatistics?.Invoke(sender, StatisticsType, ref pValue);
     }
 
     private event OnAsyncRequestEventHandler evAsyncRequest;
@@ -162,8 +156,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnAsyncRequest(object sender, IntPtr Key, NDIS_REQUEST_TYPE RequestType, uint Oid, IntPtr pBuffer, uint BufferSize, uint BytesUsed, uint BytesNeeded, NDIS_STATUS NdisStatus)
     {
-      if (evAsyncRequest != null)
-        evAsyncRequest(sender, Key, RequestType, Oid, pBuffer, BufferSize, BytesUsed, BytesNeeded, NdisStatus);
+      evAsyncRequest?.Invoke(sender, Key, RequestType, Oid, pBuffer, BufferSize, BytesUsed, BytesNeeded, NdisStatus);
     }
     #endregion
     

@@ -48,8 +48,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnThreadBegin(object sender, ref IntPtr ThParam)
     {
-      if (evThreadBegin != null)
-        evThreadBegin(sender, ref ThParam);
+      evThreadBegin?.Invoke(sender, ref ThParam);
     }
 
     private event OnThreadEndEventHandler evThreadEnd;
@@ -63,8 +62,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnThreadEnd(object sender, IntPtr ThParam)
     {
-      if (evThreadEnd != null)
-        evThreadEnd(sender, ThParam);
+      evThreadEnd?.Invoke(sender, ThParam);
     }
 
     private event OnPacketReceiveEventHandler evPacketReceive;
@@ -78,8 +76,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnPacketReceive(object sender, IntPtr ThParam, IntPtr hPacket, IntPtr pPacketData, uint IncPacketSize)
     {
-      if (evPacketReceive != null)
-        evPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
+      evPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
     }
     
     private event OnFileCloseEventHandler evFileClose;
@@ -97,8 +94,7 @@ namespace dorlaTor.PSSDK
     [EditorBrowsable(EditorBrowsableState.Never)]
     public unsafe void raise_OnFileClose(object sender, IntPtr ThParam, uint Result)
     {
-      if (evFileClose != null)
-        evFileClose(sender, ThParam, Result);
+      evFileClose?.Invoke(sender, ThParam, Result);
     }
     #endregion
     

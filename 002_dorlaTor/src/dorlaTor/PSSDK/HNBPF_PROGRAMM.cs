@@ -57,6 +57,8 @@ namespace dorlaTor.PSSDK
 			int sz = BpfObj.InstructionsCount;
 			if(sz == 0)
 			{
+				CommandCount = 0;
+				Instructions = new HNBPF_INSTRUCTION[0];
 				return;
 			}
 			Instructions = new HNBPF_INSTRUCTION[sz];

@@ -138,59 +138,37 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnThreadBegin(object sender, ref System.IntPtr ThParam)
 		{
-			// Without this check, raising with no subscribers would throw NullReferenceException.
-			if (this.evThreadBegin != null)
-			{
-				this.evThreadBegin(sender, ref ThParam);
-			}
+			this.evThreadBegin?.Invoke(sender, ref ThParam);
 		}
 
 		public void raise_OnThreadEnd(object sender, System.IntPtr ThParam)
 		{
-			if (this.evThreadEnd != null)
-			{
-				this.evThreadEnd(sender, ThParam);
-			}
+			this.evThreadEnd?.Invoke(sender, ThParam);
 		}
 
 		public void raise_OnPacketReceive(object sender, System.IntPtr ThParam, System.IntPtr hPacket, System.IntPtr pPacketData, uint IncPacketSize)
 		{
-			if (this.evPacketReceive != null)
-			{
-				this.evPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
-			}
+			this.evPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		public void raise_OnConnect(object sender, System.IntPtr ThParam, System.IntPtr hLBSession, System.IntPtr hLBHosts, HNLBDirection Direction)
 		{
-			if (this.evConnect != null)
-			{
-				this.evConnect(sender, ThParam, hLBSession, hLBHosts, Direction);
-			}
+			this.evConnect?.Invoke(sender, ThParam, hLBSession, hLBHosts, Direction);
 		}
 
 		public void raise_OnDisconnect(object sender, System.IntPtr ThParam, System.IntPtr hLBSession, HNLBDirection Direction)
 		{
-			if (this.evDisconnect != null)
-			{
-				this.evDisconnect(sender, ThParam, hLBSession, Direction);
-			}
+			this.evDisconnect?.Invoke(sender, ThParam, hLBSession, Direction);
 		}
 
 		public void raise_OnTcpPktReceive(object sender, System.IntPtr ThParam, System.IntPtr hLBHosts, HNLBDirection Direction, int Pid, System.IntPtr hPacket, System.IntPtr pData, uint DataLength)
 		{
-			if (this.evTcpPktReceive != null)
-			{
-				this.evTcpPktReceive(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
-			}
+			this.evTcpPktReceive?.Invoke(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
 		}
 
 		public void raise_OnUdpPktReceive(object sender, System.IntPtr ThParam, System.IntPtr hLBHosts, HNLBDirection Direction, int Pid, System.IntPtr hPacket, System.IntPtr pData, uint DataLength)
 		{
-			if (this.evUdpPktReceive != null)
-			{
-				this.evUdpPktReceive(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
-			}
+			this.evUdpPktReceive?.Invoke(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
 		}
 
 		/// <summary>
@@ -598,8 +576,8 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// FreeResources runs only on an explicit Dispose. The finally block ensures base.Dispose
-		/// still runs if native cleanup throws.
+		/// FreeResources runs on Dispose and on the finalizer path. The finally block ensures
+		/// base.Dispose still runs if native cleanup throws.
 		/// </summary>
 		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
@@ -616,6 +594,7 @@ namespace dorlaTor.PSSDK
 			}
 			else
 			{
+				FreeResources();
 				base.Dispose(false);
 			}
 		}

@@ -85,7 +85,7 @@ namespace dorlaTor.PSSDK
 			// With no subscribers the callback is dropped. ThParam is passed by ref so a handler
 			// can replace the per-thread value. Every later callback receives a ThParam argument,
 			// and with several handlers each one sees the value left by the one before.
-			if (evThreadBegin != null) evThreadBegin(sender, ref ThParam);
+			evThreadBegin?.Invoke(sender, ref ThParam);
 		}
 
 		/// <summary>
@@ -108,7 +108,7 @@ namespace dorlaTor.PSSDK
 		{
 			// If nobody subscribed, thread teardown raises nothing, and any per-thread state set
 			// in OnThreadBegin must be released elsewhere.
-			if (evThreadEnd != null) evThreadEnd(sender, ThParam);
+			evThreadEnd?.Invoke(sender, ThParam);
 		}
 
 		/// <summary>
@@ -129,7 +129,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnPacketReceive(object sender, IntPtr ThParam, IntPtr hPacket, IntPtr pPacketData, uint IncPacketSize) 
 		{
-			if (evPacketReceive != null) evPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
+			evPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnConnect(object sender, IntPtr ThParam, IntPtr hLBSession, IntPtr hLBHosts, HNLBDirection Direction) 
 		{
-			if (evConnect != null) evConnect(sender, ThParam, hLBSession, hLBHosts, Direction);
+			evConnect?.Invoke(sender, ThParam, hLBSession, hLBHosts, Direction);
 		}
 
 		/// <summary>
@@ -171,7 +171,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnDisconnect(object sender, IntPtr ThParam, IntPtr hLBSession, HNLBDirection Direction) 
 		{
-			if (evDisconnect != null) evDisconnect(sender, ThParam, hLBSession, Direction);
+			evDisconnect?.Invoke(sender, ThParam, hLBSession, Direction);
 		}
 
 		/// <summary>
@@ -194,7 +194,7 @@ namespace dorlaTor.PSSDK
 		{
 			// The handle arriving in hLBHosts comes from DoOnTcpPktReceive, which passes the
 			// driver's session handle here.
-			if (evTcpPktReceive != null) evTcpPktReceive(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
+			evTcpPktReceive?.Invoke(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
 		}
 
 		/// <summary>
@@ -215,7 +215,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnUdpPktReceive(object sender, IntPtr ThParam, IntPtr hLBHosts, HNLBDirection Direction, int Pid, IntPtr hPacket, IntPtr pData, uint DataLength) 
 		{
-			if (evUdpPktReceive != null) evUdpPktReceive(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
+			evUdpPktReceive?.Invoke(sender, ThParam, hLBHosts, Direction, Pid, hPacket, pData, DataLength);
 		}
 		#endregion
 
@@ -766,8 +766,8 @@ namespace dorlaTor.PSSDK
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected override void Dispose(bool disposing)
 		{
-			// The native adapter and its callbacks are released only on an explicit Dispose. The
-			// finalizer path (disposing false) goes straight to the base class.
+			// The native adapter and its callbacks are released on Dispose and, for an adapter never
+			// disposed, on the finalizer path (disposing false).
 			if (disposing) 
 			{
 				try 
@@ -784,7 +784,10 @@ namespace dorlaTor.PSSDK
 				}
 			}
 			else
+			{
+				CleanUp();
 				base.Dispose(disposing);
+			}
 		}
 	}
 }

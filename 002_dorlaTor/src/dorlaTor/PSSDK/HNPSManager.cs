@@ -42,8 +42,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnConfigChange(object sender, IntPtr hConfig, HNAdapterConfigChange ChangeType)
 		{
-			if (evConfigChange != null)
-				evConfigChange(sender, hConfig, ChangeType);
+			evConfigChange?.Invoke(sender, hConfig, ChangeType);
 		}
 
 		public HNPSManager(System.ComponentModel.IContainer container)
@@ -56,6 +55,7 @@ namespace dorlaTor.PSSDK
 				///
 				container.Add(this);
 				InitializeComponent();
+				CreateResources();
 
 				success = true;
 			}
@@ -75,6 +75,7 @@ namespace dorlaTor.PSSDK
 				/// Required for Windows.Forms Class Composition Designer support
 				///
 				InitializeComponent();
+				CreateResources();
 
 				success = true;
 			}
@@ -82,6 +83,20 @@ namespace dorlaTor.PSSDK
 			{
 				if (!success)
 					base.Dispose(true);
+			}
+		}
+
+		/// <summary>
+		/// Creates the native manager and registers the config-change callback that FreeResources
+		/// clears.
+		/// </summary>
+		unsafe private void CreateResources()
+		{
+			hMgr = pssdknetlib.MgrCreate();
+			if (hMgr != null)
+			{
+				pfOnConfigChange = new CallBackOnConfigChange(DoOnConfigChange);
+				pssdknetlib.MgrSetOnConfigChange(hMgr, Marshal.GetFunctionPointerForDelegate(pfOnConfigChange).ToPointer(), 0x0);
 			}
 		}
 
@@ -267,7 +282,10 @@ namespace dorlaTor.PSSDK
 				}
 			}
 			else
+			{
+				FreeResources();
 				base.Dispose(false);
+			}
 		}
 	}
 }

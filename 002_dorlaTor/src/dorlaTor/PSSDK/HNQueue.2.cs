@@ -45,14 +45,12 @@ namespace dorlaTor.PSSDK
         /// </summary>
         public void raise_OnThreadBegin(Object sender, ref System.IntPtr ThParam)
         {
-            if (this.OnThreadBegin != null)
-                this.OnThreadBegin(sender, ref ThParam);
+            this.OnThreadBegin?.Invoke(sender, ref ThParam);
         }
         
         public void raise_OnThreadEnd(Object sender, System.IntPtr ThParam)
         {
-            if (this.OnThreadEnd != null)
-                this.OnThreadEnd(sender, ThParam);
+            this.OnThreadEnd?.Invoke(sender, ThParam);
         }
 
         /// <summary>
@@ -61,20 +59,17 @@ namespace dorlaTor.PSSDK
         /// </summary>
         public void raise_OnPacketReceive(Object sender, System.IntPtr ThParam, System.IntPtr hPacket, System.IntPtr pPacketData, UInt32 IncPacketSize)
         {
-            if (this.OnPacketReceive != null)
-                this.OnPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
+            this.OnPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
         }
 
         public void raise_OnPacketsReceive(Object sender, System.IntPtr ThParam, System.IntPtr hPackets, UInt32 Count)
         {
-            if (this.OnPacketsReceive != null)
-                this.OnPacketsReceive(sender, ThParam, hPackets, Count);
+            this.OnPacketsReceive?.Invoke(sender, ThParam, hPackets, Count);
         }
 
         public void raise_OnDeleteItems(Object sender)
         {
-            if (this.OnDeleteItems != null)
-                this.OnDeleteItems(sender);
+            this.OnDeleteItems?.Invoke(sender);
         }
         
         private System.ComponentModel.Container components;

@@ -58,8 +58,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnSessionCreate(object sender, IntPtr hTcpSession, ref bool Need)
 		{
-			if (evSessionCreate != null)
-				evSessionCreate(sender, hTcpSession, ref Need);
+			evSessionCreate?.Invoke(sender, hTcpSession, ref Need);
 		}
 
 		public event OnSessionConnectEventHandler OnSessionConnect
@@ -76,8 +75,7 @@ namespace dorlaTor.PSSDK
 
 		public void raise_OnSessionConnect(object sender, IntPtr hTcpSession)
 		{
-			if (evSessionConnect != null)
-				evSessionConnect(sender, hTcpSession);
+			evSessionConnect?.Invoke(sender, hTcpSession);
 		}
 
 		public event OnClientDataEventHandler OnClientData
@@ -98,8 +96,7 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		public void raise_OnClientData(object sender, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, uint DataSize)
 		{
-			if (evClientData != null)
-				evClientData(sender, hTcpSession, hPacket, pData, DataSize);
+			evClientData?.Invoke(sender, hTcpSession, hPacket, pData, DataSize);
 		}
 
 		public event OnServerDataEventHandler OnServerData
@@ -116,8 +113,7 @@ namespace dorlaTor.PSSDK
 
 		public void raise_OnServerData(object sender, IntPtr hTcpSession, IntPtr hPacket, IntPtr pData, uint DataSize)
 		{
-			if (evServerData != null)
-				evServerData(sender, hTcpSession, hPacket, pData, DataSize);
+			evServerData?.Invoke(sender, hTcpSession, hPacket, pData, DataSize);
 		}
 
 		public event OnSessionCloseEventHandler OnSessionClose
@@ -134,8 +130,7 @@ namespace dorlaTor.PSSDK
 
 		public void raise_OnSessionClose(object sender, IntPtr hTcpSession, ref bool Need)
 		{
-			if (evSessionClose != null)
-				evSessionClose(sender, hTcpSession, ref Need);
+			evSessionClose?.Invoke(sender, hTcpSession, ref Need);
 		}
 
 		public event OnSessionDeleteEventHandler OnSessionDelete
@@ -152,8 +147,7 @@ namespace dorlaTor.PSSDK
 
 		public void raise_OnSessionDelete(object sender, IntPtr hTcpSession)
 		{
-			if (evSessionDelete != null)
-				evSessionDelete(sender, hTcpSession);
+			evSessionDelete?.Invoke(sender, hTcpSession);
 		}
 
 		public event OnPacketReturnEventHandler OnPacketReturn
@@ -170,8 +164,7 @@ namespace dorlaTor.PSSDK
 
 		public void raise_OnPacketReturn(object sender, IntPtr hPacket, HNTcpReturnReason Reason)
 		{
-			if (evPacketReturn != null)
-				evPacketReturn(sender, hPacket, Reason);
+			evPacketReturn?.Invoke(sender, hPacket, Reason);
 		}
 
 		public HNTcpManager(System.ComponentModel.IContainer container)
@@ -184,6 +177,7 @@ namespace dorlaTor.PSSDK
 				///
 				container.Add(this);
 				InitializeComponent();
+				CreateResources();
 
 				success = true;
 			}
@@ -203,6 +197,7 @@ namespace dorlaTor.PSSDK
 				/// Required for Windows.Forms Class Composition Designer support
 				///
 				InitializeComponent();
+				CreateResources();
 
 				success = true;
 			}
@@ -210,6 +205,31 @@ namespace dorlaTor.PSSDK
 			{
 				if (!success)
 					base.Dispose(true);
+			}
+		}
+
+		/// <summary>
+		/// Creates the native manager and registers the seven callbacks that FreeResources clears.
+		/// </summary>
+		unsafe private void CreateResources()
+		{
+			hTcpMgr = pssdknetlib.TcpMgrCreate();
+			if (hTcpMgr != null)
+			{
+				pfOnSessionCreate = new CallBackOnSessionCreate(DoOnSessionCreate);
+				pssdknetlib.TcpMgrSetOnCreate(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnSessionCreate).ToPointer(), 0x0);
+				pfOnSessionConnect = new CallBackOnSessionConnect(DoOnSessionConnect);
+				pssdknetlib.TcpMgrSetOnConnect(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnSessionConnect).ToPointer(), 0x0);
+				pfOnClientData = new CallBackOnClientData(DoOnClientData);
+				pssdknetlib.TcpMgrSetOnClient(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnClientData).ToPointer(), 0x0);
+				pfOnServerData = new CallBackOnServerData(DoOnServerData);
+				pssdknetlib.TcpMgrSetOnServer(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnServerData).ToPointer(), 0x0);
+				pfOnSessionClose = new CallBackOnSessionClose(DoOnSessionClose);
+				pssdknetlib.TcpMgrSetOnClose(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnSessionClose).ToPointer(), 0x0);
+				pfOnSessionDelete = new CallBackOnSessionDelete(DoOnSessionDelete);
+				pssdknetlib.TcpMgrSetOnDelete(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnSessionDelete).ToPointer(), 0x0);
+				pfOnPacketReturn = new CallBackOnPacketReturn(DoOnPacketReturn);
+				pssdknetlib.TcpMgrSetOnReturn(hTcpMgr, Marshal.GetFunctionPointerForDelegate(pfOnPacketReturn).ToPointer(), 0x0);
 			}
 		}
 
@@ -425,7 +445,10 @@ namespace dorlaTor.PSSDK
 				}
 			}
 			else
+			{
+				FreeResources();
 				base.Dispose(false);
+			}
 		}
 	}
 }

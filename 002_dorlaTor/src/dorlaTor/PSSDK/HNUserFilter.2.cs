@@ -352,11 +352,14 @@ namespace dorlaTor.PSSDK
             System.IO.MemoryStream MemStream = null;
             System.IO.BinaryReader ReadStream = null;
 
-            // When there are zero instructions, the method returns and leaves the existing fields
-            // unchanged.
+            // When there are zero instructions, the fields are emptied and the method returns.
             int ArraySize = BpfObj.InstructionsCount;
             if (ArraySize == 0)
+            {
+                CommandCount = 0;
+                this.Instructions = new HNBPF_INSTRUCTION[0];
                 return;
+            }
 
             this.Instructions = new HNBPF_INSTRUCTION[ArraySize];
 

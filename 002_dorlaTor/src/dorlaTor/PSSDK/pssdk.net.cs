@@ -92,10 +92,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnThreadBegin(object sender, ref nint ThParam)
 		{
-			if (this.evThreadBegin != null)
-			{
-				this.evThreadBegin(sender, ref ThParam);
-			}
+			this.evThreadBegin?.Invoke(sender, ref ThParam);
 		}
 
 		public event OnThreadEndEventHandler OnThreadEnd
@@ -115,10 +112,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnThreadEnd(object sender, nint ThParam)
 		{
-			if (this.evThreadEnd != null)
-			{
-				this.evThreadEnd(sender, ThParam);
-			}
+			this.evThreadEnd?.Invoke(sender, ThParam);
 		}
 
 		public event OnPacketReceiveEventHandler OnPacketReceive
@@ -138,10 +132,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnPacketReceive(object sender, nint ThParam, nint hPacket, nint pPacketData, uint IncPacketSize)
 		{
-			if (this.evPacketReceive != null)
-			{
-				this.evPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
-			}
+			this.evPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		public event OnAsyncSendEventHandler OnAsyncSend
@@ -161,10 +152,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnAsyncSend(object sender, nint Key, uint Count)
 		{
-			if (this.evAsyncSend != null)
-			{
-				this.evAsyncSend(sender, Key, Count);
-			}
+			this.evAsyncSend?.Invoke(sender, Key, Count);
 		}
 
 		public event OnStateChangeEventHandler OnStateChange
@@ -184,10 +172,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnStateChange(object sender, HNNetAdapterStateChange State)
 		{
-			if (this.evStateChange != null)
-			{
-				this.evStateChange(sender, State);
-			}
+			this.evStateChange?.Invoke(sender, State);
 		}
 
 		public event OnStatisticsEventHandler OnStatistics
@@ -211,10 +196,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnStatistics(object sender, HNStatisticsType StatisticsType, ref long pValue)
 		{
-			if (this.evStatistics != null)
-			{
-				this.evStatistics(sender, StatisticsType, ref pValue);
-			}
+			this.evStatistics?.Invoke(sender, StatisticsType, ref pValue);
 		}
 
 		public event OnAsyncRequestEventHandler OnAsyncRequest
@@ -234,10 +216,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnAsyncRequest(object sender, nint Key, dorlaTor.PSSDK.NDIS.NDIS_REQUEST_TYPE RequestType, uint Oid, nint pBuffer, uint BufferSize, uint BytesUsed, uint BytesNeeded, dorlaTor.PSSDK.NDIS.NDIS_STATUS NdisStatus)
 		{
-			if (this.evAsyncRequest != null)
-			{
-				this.evAsyncRequest(sender, Key, RequestType, Oid, pBuffer, BufferSize, BytesUsed, BytesNeeded, NdisStatus);
-			}
+			this.evAsyncRequest?.Invoke(sender, Key, RequestType, Oid, pBuffer, BufferSize, BytesUsed, BytesNeeded, NdisStatus);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
@@ -840,10 +819,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnThreadBegin(object sender, ref nint ThParam)
 		{
-			if (this.evThreadBegin != null)
-			{
-				this.evThreadBegin(sender, ref ThParam);
-			}
+			this.evThreadBegin?.Invoke(sender, ref ThParam);
 		}
 
 		public event OnThreadEndEventHandler OnThreadEnd
@@ -863,10 +839,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnThreadEnd(object sender, nint ThParam)
 		{
-			if (this.evThreadEnd != null)
-			{
-				this.evThreadEnd(sender, ThParam);
-			}
+			this.evThreadEnd?.Invoke(sender, ThParam);
 		}
 
 		public event OnPacketReceiveEventHandler OnPacketReceive
@@ -886,10 +859,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnPacketReceive(object sender, nint ThParam, nint hPacket, nint pPacketData, uint IncPacketSize)
 		{
-			if (this.evPacketReceive != null)
-			{
-				this.evPacketReceive(sender, ThParam, hPacket, pPacketData, IncPacketSize);
-			}
+			this.evPacketReceive?.Invoke(sender, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		public event OnFileCloseEventHandler OnFileClose
@@ -909,10 +879,7 @@ namespace dorlaTor.PSSDK
 		[SpecialName]
 		public void raise_OnFileClose(object sender, nint ThParam, uint Result)
 		{
-			if (this.evFileClose != null)
-			{
-				this.evFileClose(sender, ThParam, Result);
-			}
+			this.evFileClose?.Invoke(sender, ThParam, Result);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
