@@ -444,11 +444,10 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				// The same local receives the high word through ref and then the low word as the
-				// return value. Only the low 32 bits are returned, so the count wraps after
-				// 4294967295. The other 32-bit counters follow this pattern.
-				UInt32 lo=0;
-				return AdpGetRecvCount(hAdp, ref lo);
+				// hi receives the high word, which is dropped. Only the low 32 bits are returned, so
+				// the count wraps after 4294967295. The other 32-bit counters follow this pattern.
+				UInt32 hi=0;
+				return AdpGetRecvCount(hAdp, ref hi);
 			}
 		}
 
@@ -477,8 +476,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetAcceptCount(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetAcceptCount(hAdp, ref hi);
 			}
 		}
 
@@ -505,8 +504,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetRejectCount(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetRejectCount(hAdp, ref hi);
 			}
 		}
 
@@ -533,8 +532,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetProcessCount(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetProcessCount(hAdp, ref hi);
 			}
 		}
 
@@ -561,8 +560,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetLostCount(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetLostCount(hAdp, ref hi);
 			}
 		}
 
@@ -589,8 +588,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetTranWithoutErr(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetTranWithoutErr(hAdp, ref hi);
 			}
 		}
 
@@ -617,8 +616,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetRecvWithoutErr(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetRecvWithoutErr(hAdp, ref hi);
 			}
 		}
 
@@ -645,8 +644,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetTranWithErr(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetTranWithErr(hAdp, ref hi);
 			}
 		}
 
@@ -673,8 +672,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetRecvWithErr(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetRecvWithErr(hAdp, ref hi);
 			}
 		}
 
@@ -701,8 +700,8 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				UInt32 lo=0;
-				return AdpGetMissed(hAdp, ref lo);
+				UInt32 hi=0;
+				return AdpGetMissed(hAdp, ref hi);
 			}
 		}
 

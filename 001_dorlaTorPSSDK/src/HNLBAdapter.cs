@@ -145,7 +145,7 @@ namespace dorlaTor.PSSDK
 		[DllImport("pssdk.dll")]
 		private static extern uint LbAdpGetOpenTime(
 			IntPtr hLbAdp,
-			ref int Hivariable
+			ref int HiValue
 			);
 
 		[DllImport("pssdk.dll", EntryPoint = "LbAdpGetProcessNameByIdW", CharSet= System.Runtime.InteropServices.CharSet.Unicode)]
@@ -873,29 +873,23 @@ namespace dorlaTor.PSSDK
 		
 		public PSSDKRES OpenAdapter()
 		{
-			PSSDKRES result = 0;
 			// The native int status is cast straight to PSSDKRES without validation, so codes not
 			// in the enum pass through as unnamed values.
-			result = (PSSDKRES)LbAdpOpenAdapter(hLbAdp);
-			return result;
+			return (PSSDKRES)LbAdpOpenAdapter(hLbAdp);
 		}
 
 		//	-----	-----	-----	-----	-----	-----	-----	-----	
 
 		public PSSDKRES CloseAdapter()
 		{
-			PSSDKRES result = 0;
-			result = (PSSDKRES)LbAdpCloseAdapter(hLbAdp);
-			return result;
+			return (PSSDKRES)LbAdpCloseAdapter(hLbAdp);
 		}
 
 		//	-----	-----	-----	-----	-----	-----	-----	-----	
 
 		public PSSDKRES UpdateUserStatistics()
 		{
-			PSSDKRES result = 0;
-			result = (PSSDKRES)LbAdpUpdateUserStatistics(hLbAdp);
-			return result;
+			return (PSSDKRES)LbAdpUpdateUserStatistics(hLbAdp);
 		}
 
 		//	-----	-----	-----	-----	-----	-----	-----	-----	
