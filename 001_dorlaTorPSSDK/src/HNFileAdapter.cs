@@ -256,9 +256,7 @@ namespace dorlaTor.PSSDK
 			{
 				uint ValueLo=0, ValueHi=0;
 
-				// The unqualified call resolves to the same private import as the qualified calls
-				// elsewhere.
-				ValueLo = FAdpGetFileSize(hFAdp, ref ValueHi);
+				ValueLo = HNFileAdapter.FAdpGetFileSize(hFAdp, ref ValueHi);
 				// The native call returns the low 32 bits and writes the high 32 bits through the
 				// ref argument. For example, hi = 1 and lo = 5 give 4294967301.
 				return (((ulong)ValueHi) << 32) + ValueLo;
@@ -270,12 +268,11 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				uint ValueLo=0, ValueHi=0;
+				uint ValueHi=0;
 
-				ValueLo = HNFileAdapter.FAdpGetRecvCount(hFAdp, ref ValueHi);
 				// Only the low half is returned, so this count wraps to 0 after 4294967295. Use
 				// RecvCount64 for the full value.
-				return ValueLo;
+				return HNFileAdapter.FAdpGetRecvCount(hFAdp, ref ValueHi);
 			}
 		}
 
@@ -296,11 +293,10 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				uint ValueLo=0, ValueHi=0;
+				uint ValueHi=0;
 	
-				ValueLo = HNFileAdapter.FAdpGetAcceptCount(hFAdp, ref ValueHi);
 				// Only the low half is returned. It wraps after 4294967295, unlike AcceptCount64.
-				return ValueLo;
+				return HNFileAdapter.FAdpGetAcceptCount(hFAdp, ref ValueHi);
 			}
 		}
 
@@ -321,11 +317,10 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				uint ValueLo=0, ValueHi=0;
+				uint ValueHi=0;
 
-				ValueLo = HNFileAdapter.FAdpGetRejectCount(hFAdp, ref ValueHi);
 				// Only the low half is returned. It wraps after 4294967295, unlike RejectCount64.
-				return ValueLo;
+				return HNFileAdapter.FAdpGetRejectCount(hFAdp, ref ValueHi);
 			}
 		}
 
@@ -346,11 +341,10 @@ namespace dorlaTor.PSSDK
 		{
 			get
 			{
-				uint ValueLo=0, ValueHi=0;
+				uint ValueHi=0;
 
-				ValueLo = HNFileAdapter.FAdpGetProcessCount(hFAdp, ref ValueHi);
 				// Only the low half is returned. It wraps after 4294967295, unlike ProcessCount64.
-				return ValueLo;
+				return HNFileAdapter.FAdpGetProcessCount(hFAdp, ref ValueHi);
 			}
 		}
 
@@ -484,13 +478,13 @@ namespace dorlaTor.PSSDK
 		static extern private uint FAdpSetSizeLimit(IntPtr hFAdp, uint SizeLimit);
 
 		[DllImport("pssdk.dll")]
-		static extern private PSSDKRES FAdpGetMediumType(IntPtr hFAdp);
+		static extern private int FAdpGetMediumType(IntPtr hFAdp);
 
 		[DllImport("pssdk.dll")]
 		static extern private PSSDKRES FAdpSetMediumType(IntPtr hFAdp, int MediumType);
 
 		[DllImport("pssdk.dll")]
-		static extern private PSSDKRES FAdpGetCapFormat(IntPtr hFAdp);
+		static extern private int FAdpGetCapFormat(IntPtr hFAdp);
 
 		[DllImport("pssdk.dll")]
 		static extern private PSSDKRES FAdpSetCapFormat(IntPtr hFAdp, int CapFormat);
