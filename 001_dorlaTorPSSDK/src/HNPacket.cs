@@ -171,8 +171,7 @@ namespace dorlaTor.PSSDK
 				// ref. For example, HiValue 1 and LowValue 5 combine to 4294967301.
 				uint LowValue, HiValue=0;
 				LowValue = PktGetId(hPkt, ref HiValue);
-				ulong ret = ((ulong)HiValue << 32) + LowValue;
-				return(ret);
+				return(((ulong)HiValue << 32) + LowValue);
 			}
 			set
 			{
@@ -192,8 +191,7 @@ namespace dorlaTor.PSSDK
 				uint LowValue;
 				int HiValue=0;
 				LowValue = PktGetTimeStamp(hPkt, ref HiValue);
-				long ret = ((long)HiValue << 32) + LowValue;
-				return(ret);
+				return(((long)HiValue << 32) + LowValue);
 			}
 			set
 			{

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace dorlaTor.PSSDK
 {
 	/// <summary>
-	/// Read-only view over a TCP-session handle owned by native code. This class never creates or
+	/// View over a TCP-session handle owned by native code. This class never creates or
 	/// destroys the handle; it only stores it and passes it to each pssdk.dll call.
 	/// </summary>
 	public class HNTCPSession : System.ComponentModel.Component

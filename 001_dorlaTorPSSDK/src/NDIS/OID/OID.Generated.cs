@@ -31,17 +31,17 @@ namespace dorlaTor.PSSDK.NDIS.OID
 		/// Offsets +1 through +4 give 0xFC010211 through 0xFC010214, which directly follow
 		/// OID_FFP_SUPPORT.
 		/// </summary>
-		OID_FFP_FLUSH         = (0xFC010210+1),
-		OID_FFP_CONTROL       = (0xFC010210+2),
-		OID_FFP_PARAMS        = (0xFC010210+3),
-		OID_FFP_DATA          = (0xFC010210+4),
+		OID_FFP_FLUSH         = (OID_FFP_SUPPORT+1),
+		OID_FFP_CONTROL       = (OID_FFP_SUPPORT+2),
+		OID_FFP_PARAMS        = (OID_FFP_SUPPORT+3),
+		OID_FFP_DATA          = (OID_FFP_SUPPORT+4),
 
 		/// <summary>
 		/// Adding 0x10000 changes the third byte instead of the low byte, giving 0xFC020210 for the
 		/// driver statistics and 0xFC020211 for the adapter statistics.
 		/// </summary>
-		OID_FFP_DRIVER_STATS  = (0xFC010210+0x10000),
-		OID_FFP_ADAPTER_STATS = (0xFC010210+0x10001),
+		OID_FFP_DRIVER_STATS  = (OID_FFP_SUPPORT+0x10000),
+		OID_FFP_ADAPTER_STATS = (OID_FFP_SUPPORT+0x10001),
 	}
 
 	/// <summary>
@@ -288,8 +288,8 @@ namespace dorlaTor.PSSDK.NDIS.OID
 		/// and adding 5 gives 0xFC010206, which continue the sequence just after
 		/// OID_TCP_SAN_SUPPORT.
 		/// </summary>
-		OID_TCP_TASK_IPSEC_ADD_UDPESP_SA        = (0xFC010201+4),
-		OID_TCP_TASK_IPSEC_DELETE_UDPESP_SA     = (0xFC010201+5),
+		OID_TCP_TASK_IPSEC_ADD_UDPESP_SA        = (OID_TCP_TASK_OFFLOAD+4),
+		OID_TCP_TASK_IPSEC_DELETE_UDPESP_SA     = (OID_TCP_TASK_OFFLOAD+5),
 	}
 
 	/// <summary>
