@@ -38,7 +38,7 @@ using System.IO;
         // serialized data, so the two come from separate sources.
         Instructions = new HNBPF_INSTRUCTION[cnt];
         MemoryStream ms =  new MemoryStream();
-        // SetLength zero-fills the stream so GetBuffer exposes a writable array of exactly
+        // SetLength zero-fills the stream so GetBuffer exposes a writable array of at least
         // ProgrammSize bytes for the native copy.
         ms.SetLength(BpfObj.ProgrammSize);
         BpfObj.SaveToMemory(ms.GetBuffer(), (int)ms.Length);

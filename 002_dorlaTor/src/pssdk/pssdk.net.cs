@@ -1021,8 +1021,8 @@ namespace pssdk
 
 		#region CopyToPacket
 		/// <summary>
-		/// Copy packet data residing in unmanage memory to packet
-		/// associated with this classes instance.
+		/// Copy the data of the packet associated with this class
+		/// instance into the specified packet.
 		/// </summary>
 		/// <param name="hPacket"></param>
 		/// <returns></returns>
