@@ -164,10 +164,9 @@ namespace dorlaTor.PSSDK
     
     private System.ComponentModel.Container components = null;
     /// <summary>
-    /// Despite the name, this is a private method called only from Dispose(true), not a runtime
-    /// finalizer, so it does not run unless Dispose(true) is called.
+    /// Called only from Dispose(true), so it does not run unless Dispose(true) is called.
     /// </summary>
-    private unsafe void Finalize()
+    private unsafe void FreeResources()
     {
       if (components != null) 
         components.Dispose();
@@ -570,7 +569,7 @@ namespace dorlaTor.PSSDK
         try
         {
           // The finally block makes sure base disposal runs even if native teardown throws.
-          Finalize();
+          FreeResources();
         }
         finally
         {

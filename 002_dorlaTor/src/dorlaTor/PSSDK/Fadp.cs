@@ -106,7 +106,7 @@ namespace dorlaTor.PSSDK
     /// native callback can reach a collected delegate, and nulling hFAdp makes repeat calls do
     /// nothing.
     /// </summary>
-    private unsafe void Finalize()
+    private unsafe void FreeResources()
     {
       if (components != null) 
         components.Dispose();
@@ -333,7 +333,7 @@ namespace dorlaTor.PSSDK
       if (disposing)
         try
         {
-          Finalize();
+          FreeResources();
         }
         finally
         {

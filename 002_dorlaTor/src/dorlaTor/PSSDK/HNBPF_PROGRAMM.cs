@@ -63,7 +63,7 @@ namespace dorlaTor.PSSDK
 			}
 			Instructions = new HNBPF_INSTRUCTION[sz];
 			MemoryStream stream = new MemoryStream();
-			// SetLength makes GetBuffer expose exactly ProgrammSize bytes for the native side to
+			// SetLength makes GetBuffer expose at least ProgrammSize bytes for the native side to
 			// fill. Reading then starts at position 0.
 			stream.SetLength((Int64)BpfObj.ProgrammSize);
 			BpfObj.SaveToMemory(stream.GetBuffer(), (uint)stream.Length);

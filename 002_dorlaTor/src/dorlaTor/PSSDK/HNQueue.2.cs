@@ -14,7 +14,7 @@ namespace dorlaTor.PSSDK
     {
         /// <summary>
         /// Native queue handle. A non-null value means it is owned here and is destroyed once in
-        /// BaseConstructorQueue.
+        /// FreeResources.
         /// </summary>
         private unsafe void* hQue;
         
@@ -75,13 +75,13 @@ namespace dorlaTor.PSSDK
         private System.ComponentModel.Container components;
 
         /// <summary>
-        /// Teardown despite its name. It unhooks all five callbacks first so worker threads cannot
-        /// reach managed delegates while QueDestroy runs.
+        /// Teardown. It unhooks all five callbacks first so worker threads cannot reach managed
+        /// delegates while QueDestroy runs.
         /// </summary>
-        private unsafe void BaseConstructorQueue()
+        private unsafe void FreeResources()
         {
             if (components != null)
-                ((System.IDisposable)(this.components)).Dispose();
+                this.components.Dispose();
 
             if (hQue != null)
             {
@@ -109,11 +109,7 @@ namespace dorlaTor.PSSDK
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool rv;
-
-                rv = (hQue != null);
-
-                return rv;
+                return (hQue != null);
             }
         }
 
@@ -122,11 +118,7 @@ namespace dorlaTor.PSSDK
         {
             get
             {   
-                IntPtr rv;
-
-                rv = (IntPtr)hQue;
-
-                return rv;
+                return (IntPtr)hQue;
             }
         }
 
@@ -137,11 +129,7 @@ namespace dorlaTor.PSSDK
         {
             get
             {
-                UInt32 rv;
-
-                rv = Module1.QueGetItemsCount(hQue);
-
-                return rv;
+                return Module1.QueGetItemsCount(hQue);
             }
             set
             {
@@ -153,11 +141,7 @@ namespace dorlaTor.PSSDK
         {
             get
             {
-                UInt32 rv;
-
-                rv = Module1.QueGetMaxPacketSize(hQue);
-
-                return rv;
+                return Module1.QueGetMaxPacketSize(hQue);
             }
             set
             {
@@ -170,11 +154,7 @@ namespace dorlaTor.PSSDK
         {
             get 
             {
-                UInt64 rv;
-
-                rv = Module1.QueGetAllocatedSize(hQue);
-
-                return rv;
+                return Module1.QueGetAllocatedSize(hQue);
             }
         }
 
@@ -183,11 +163,7 @@ namespace dorlaTor.PSSDK
         {
             get 
             {
-                UInt32 rv;
-
-                rv = Module1.QueGetFreeCount(hQue);
-
-                return rv;
+                return Module1.QueGetFreeCount(hQue);
             }
         }
 
@@ -196,11 +172,7 @@ namespace dorlaTor.PSSDK
         {
             get 
             {
-                UInt32 rv;
-
-                rv = Module1.QueGetFullCount(hQue);
-
-                return rv;
+                return Module1.QueGetFullCount(hQue);
             }
         }
 
@@ -209,11 +181,7 @@ namespace dorlaTor.PSSDK
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool rv;
-
-                rv = (Module1.QueGetOrderingById(hQue) != 0);
-
-                return rv;
+                return (Module1.QueGetOrderingById(hQue) != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
@@ -227,11 +195,7 @@ namespace dorlaTor.PSSDK
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool rv;
-
-                rv = (Module1.QueGetReceiveManyAtOnce(hQue) != 0);
-
-                return rv;
+                return (Module1.QueGetReceiveManyAtOnce(hQue) != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
@@ -242,48 +206,28 @@ namespace dorlaTor.PSSDK
 
         public unsafe PSSDKRES AllocItems()
         {
-            PSSDKRES rv;
-            
-            rv = (PSSDKRES)Module1.QueAllocItems(hQue);
-
-            return rv;
+            return (PSSDKRES)Module1.QueAllocItems(hQue);
         }
 
         public unsafe PSSDKRES FreeItems()
         {
-            PSSDKRES rv;
-            
-            rv = (PSSDKRES)Module1.QueFreeItems(hQue);
-
-            return rv;
+            return (PSSDKRES)Module1.QueFreeItems(hQue);
         }
 
         public unsafe PSSDKRES Start()
         {
-            PSSDKRES rv;
-
-            rv = (PSSDKRES)Module1.QueStart(hQue);
-
-            return rv;
+            return (PSSDKRES)Module1.QueStart(hQue);
         }
 
         public unsafe PSSDKRES Stop()
         {
-            PSSDKRES rv;                
-            
-            rv = (PSSDKRES)Module1.QueStop(hQue);
-
-            return rv;
+            return (PSSDKRES)Module1.QueStop(hQue);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool IsStarted()
         {
-            bool rv;
-
-            rv = (Module1.QueIsStarted(hQue) != 0);
-
-            return rv;
+            return (Module1.QueIsStarted(hQue) != 0);
         }
 
         /// <summary>
@@ -292,11 +236,7 @@ namespace dorlaTor.PSSDK
         /// </summary>
         public unsafe IntPtr Get_FreeItem(int Milliseconds)
         {
-            IntPtr rv;
-            
-            rv = (IntPtr)Module1.QueGetFreeItem(hQue, (UInt32)Milliseconds);
-
-            return rv;
+            return (IntPtr)Module1.QueGetFreeItem(hQue, (UInt32)Milliseconds);
         }
 
         /// <summary>
@@ -310,11 +250,7 @@ namespace dorlaTor.PSSDK
 
         public unsafe IntPtr Get_FullItem(int Milliseconds)
         {
-            IntPtr rv;
-            
-            rv = (IntPtr)Module1.QueGetFullItem(hQue, (UInt32)Milliseconds);
-
-            return rv;
+            return (IntPtr)Module1.QueGetFullItem(hQue, (UInt32)Milliseconds);
         }
 
         /// <summary>
@@ -331,21 +267,13 @@ namespace dorlaTor.PSSDK
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool UnblockWaitFree()
         {
-            bool rv;
-
-            rv = (Module1.QueUnblockWaitFree(hQue) != 0);
-
-            return rv;
+            return (Module1.QueUnblockWaitFree(hQue) != 0);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool UnblockWaitFull()
         {
-            bool rv;
-            
-            rv = (Module1.QueUnblockWaitFull(hQue) != 0);
-
-            return rv;
+            return (Module1.QueUnblockWaitFull(hQue) != 0);
         }
 
         private void DoOnThreadBegin(System.IntPtr Param, ref System.IntPtr ThParam)
@@ -383,7 +311,7 @@ namespace dorlaTor.PSSDK
             {
                 try
                 {
-                    BaseConstructorQueue();
+                    FreeResources();
                 }
                 finally
                 {

@@ -14,7 +14,7 @@ namespace dorlaTor.PSSDK
     {
         /// <summary>
         /// Native filter handle. A non-null value means it is owned here and is destroyed once in
-        /// BaseConstructorHNUserFilter.
+        /// FreeResources.
         /// </summary>
         private unsafe void* hFtr;
         
@@ -40,13 +40,13 @@ namespace dorlaTor.PSSDK
         private System.ComponentModel.Container components;
 
         /// <summary>
-        /// Teardown despite its name: it releases the container, then detaches the native error
-        /// callback before destroying the handle.
+        /// Teardown: it releases the container, then detaches the native error callback before
+        /// destroying the handle.
         /// </summary>
-        private unsafe void BaseConstructorHNUserFilter()
+        private unsafe void FreeResources()
         {
             if (components != null)
-                ((System.IDisposable)(this.components)).Dispose();
+                this.components.Dispose();
 
             if (hFtr != null)
             {
@@ -72,11 +72,7 @@ namespace dorlaTor.PSSDK
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool rv;
-
-                rv = (hFtr != null);
-                
-                return rv;
+                return (hFtr != null);
             }
         }
 
@@ -85,11 +81,7 @@ namespace dorlaTor.PSSDK
         {
             get
             {
-                IntPtr rv;
-                
-                rv = (IntPtr)hFtr;
-
-                return rv;
+                return (IntPtr)hFtr;
             }
         }
 
@@ -98,11 +90,7 @@ namespace dorlaTor.PSSDK
         {
             get 
             {
-                int rv;
-
-                rv = (int)Module1.BpfGetInstructionsCount(hFtr);
-
-                return rv;
+                return (int)Module1.BpfGetInstructionsCount(hFtr);
             }
         }
 
@@ -111,11 +99,7 @@ namespace dorlaTor.PSSDK
         {
             get
             {
-                int rv;
-
-                rv = (int)Module1.BpfGetErrInstruction(hFtr);
-
-                return rv;
+                return (int)Module1.BpfGetErrInstruction(hFtr);
             }
         }
 
@@ -124,11 +108,7 @@ namespace dorlaTor.PSSDK
         {
             get
             {
-                int rv;
-
-                rv = (int)Module1.BpfGetProgrammSize(hFtr);
-
-                return rv;
+                return (int)Module1.BpfGetProgrammSize(hFtr);
             }
         }
 
@@ -137,11 +117,7 @@ namespace dorlaTor.PSSDK
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool rv;
-
-                rv = (Module1.BpfGetUseFastBPF(hFtr) != 0);
-
-                return rv;
+                return (Module1.BpfGetUseFastBPF(hFtr) != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
@@ -152,11 +128,7 @@ namespace dorlaTor.PSSDK
 
         public unsafe PSSDKRES Clear()
         {
-            PSSDKRES rv;
-
-            rv = (PSSDKRES)Module1.BpfClear(hFtr);
-
-            return rv;
+            return (PSSDKRES)Module1.BpfClear(hFtr);
         }
         
         /// <summary>
@@ -164,11 +136,7 @@ namespace dorlaTor.PSSDK
         /// </summary>
         public unsafe PSSDKRES AddCmd(short Code, int k)
         {
-            PSSDKRES rv;
-
-            rv = (PSSDKRES)Module1.BpfAddCmd(hFtr, Code, (UInt32)k);
-
-            return rv;
+            return (PSSDKRES)Module1.BpfAddCmd(hFtr, Code, (UInt32)k);
         }
 
         /// <summary>
@@ -177,20 +145,12 @@ namespace dorlaTor.PSSDK
         /// </summary>
         public unsafe PSSDKRES AddJmp(short Code, int k, short TrueOffset, short FalseOffset)
         {
-            PSSDKRES rv;
-
-            rv = (PSSDKRES)Module1.BpfAddJmp(hFtr, Code, (UInt32)k, TrueOffset, FalseOffset);
-
-            return rv;
+            return (PSSDKRES)Module1.BpfAddJmp(hFtr, Code, (UInt32)k, TrueOffset, FalseOffset);
         }
         
         public unsafe PSSDKRES CheckFilter()
         {
-            PSSDKRES rv;
-
-            rv = (PSSDKRES)Module1.BpfCheckFilter(hFtr);
-
-            return rv;
+            return (PSSDKRES)Module1.BpfCheckFilter(hFtr);
         }
 
         /// <summary>
@@ -199,26 +159,16 @@ namespace dorlaTor.PSSDK
         /// </summary>
         public unsafe int CheckPacket(IntPtr pPacket, int PacketSize)
         {
-            int rv;
-
-            rv = (int)Module1.BpfCheckPacket(hFtr, pPacket.ToPointer(), (UInt32)PacketSize);
-
-            return rv;
+            return (int)Module1.BpfCheckPacket(hFtr, pPacket.ToPointer(), (UInt32)PacketSize);
         }
 
         public unsafe PSSDKRES CompileToFastBPF()
         {
-            PSSDKRES rv;
-            
-            rv = (PSSDKRES)Module1.BpfCompileToFastBPF(hFtr);
-
-            return rv;
+            return (PSSDKRES)Module1.BpfCompileToFastBPF(hFtr);
         }
 
         public unsafe PSSDKRES CompileBPFDefinesFromStr(string Str)
         {
-            PSSDKRES rv;
-            
             // The string is copied to unmanaged ANSI memory. Characters outside the ANSI code page
             // are replaced, and the copy is freed after the native call returns.
             IntPtr pStr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(Str);
@@ -232,15 +182,11 @@ namespace dorlaTor.PSSDK
             IntPtr hGlobalStr = new IntPtr((void*) szStr);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(hGlobalStr);
 
-            rv = (PSSDKRES)iRes;
-
-            return rv;
+            return (PSSDKRES)iRes;
         }
 
         public unsafe PSSDKRES CompileBPFAsmFromStr(string Str)
         {
-            PSSDKRES rv;
-
             IntPtr pStr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(Str);
 
             sbyte* szStr = (sbyte*)pStr.ToPointer();
@@ -250,9 +196,7 @@ namespace dorlaTor.PSSDK
             IntPtr hGlobalStr = new IntPtr((void*) szStr);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(hGlobalStr);
 
-            rv = (PSSDKRES)iRes;
-
-            return rv;
+            return (PSSDKRES)iRes;
         }
 
         /// <summary>
@@ -262,11 +206,7 @@ namespace dorlaTor.PSSDK
         [return: MarshalAs(UnmanagedType.U1)]
         private bool DoOnBPFAsmError(IntPtr Param, int ErrType, UInt32 Err, int Line, int Pos)
         {
-            bool rv;
-            
-            rv = this.raise_OnBPFAsmError(this, (HNBpfErrorType)ErrType, (PSSDKRES)Err, Line, Pos);
-
-            return rv;
+            return this.raise_OnBPFAsmError(this, (HNBpfErrorType)ErrType, (PSSDKRES)Err, Line, Pos);
         }
 
         /// <summary>
@@ -279,7 +219,7 @@ namespace dorlaTor.PSSDK
             {
                 try
                 {
-                    BaseConstructorHNUserFilter();
+                    FreeResources();
                 }
                 finally
                 {
@@ -365,7 +305,7 @@ namespace dorlaTor.PSSDK
 
             MemStream = new System.IO.MemoryStream();
             // SetLength allocates and zero-fills the buffer, so GetBuffer returns an array of
-            // exactly ProgrammSize bytes for native code to fill.
+            // at least ProgrammSize bytes for native code to fill.
             MemStream.SetLength(BpfObj.ProgrammSize);
 
             BpfObj.SaveToMemory(MemStream.GetBuffer(), (UInt32)MemStream.Length);
