@@ -17,21 +17,21 @@ namespace dorlaTor.PSSDK
         private Container components;
 
         /// <summary>
-        /// If adding to the container or initialising throws, flag stays false. The finally block
-        /// then disposes the half-built component before the exception propagates.
+        /// If adding to the container or initialising throws, success stays false. The finally
+        /// block then disposes the half-built component before the exception propagates.
         /// </summary>
         public HNAdapterConfig(IContainer container)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 container.Add(this);
                 InitializeComponent();
-                flag = true;
+                success = true;
             }
             finally
             {
-                if (!flag)
+                if (!success)
                 {
                     // Calls the base Dispose rather than the override, so DisposeComponents is
                     // skipped on this path.
@@ -42,15 +42,15 @@ namespace dorlaTor.PSSDK
 
         public HNAdapterConfig()
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 InitializeComponent();
-                flag = true;
+                success = true;
             }
             finally
             {
-                if (!flag)
+                if (!success)
                 {
                     base.Dispose(true);
                 }

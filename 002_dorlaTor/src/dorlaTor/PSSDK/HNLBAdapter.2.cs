@@ -243,8 +243,8 @@ namespace dorlaTor.PSSDK
 					this.receiveQueue = value;
 					// Only the native handle of the queue is passed down. The managed wrapper is
 					// kept in receiveQueue so the getter can return the same object later.
-					System.IntPtr a0 = this.receiveQueue.Handle;
-					dorlaTor.PSSDK.Module1.LbAdpSetReceiveQueue(this.hLbAdp, a0.ToPointer());
+					System.IntPtr ptr = this.receiveQueue.Handle;
+					dorlaTor.PSSDK.Module1.LbAdpSetReceiveQueue(this.hLbAdp, ptr.ToPointer());
 				}
 				else
 				{
@@ -303,9 +303,9 @@ namespace dorlaTor.PSSDK
 				if (!(value == null))
 				{
 					this.userFilter = value;
-					System.IntPtr a0 = this.userFilter.Handle;
+					System.IntPtr ptr = this.userFilter.Handle;
 					// The managed wrapper is cached and only its Handle crosses to native code.
-					dorlaTor.PSSDK.Module1.LbAdpSetUserFilter(this.hLbAdp, a0.ToPointer());
+					dorlaTor.PSSDK.Module1.LbAdpSetUserFilter(this.hLbAdp, ptr.ToPointer());
 				}
 				else
 				{
@@ -534,17 +534,17 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnThreadBegin(System.IntPtr Param, ref System.IntPtr ThParam)
 		{
-			this.raise_OnThreadBegin((object)this, ref ThParam);
+			this.raise_OnThreadBegin(this, ref ThParam);
 		}
 
 		private void DoOnThreadEnd(System.IntPtr Param, System.IntPtr ThParam)
 		{
-			this.raise_OnThreadEnd((object)this, ThParam);
+			this.raise_OnThreadEnd(this, ThParam);
 		}
 
 		private void DoOnPacketReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hPacket, System.IntPtr pPacketData, uint IncPacketSize)
 		{
-			this.raise_OnPacketReceive((object)this, ThParam, hPacket, pPacketData, IncPacketSize);
+			this.raise_OnPacketReceive(this, ThParam, hPacket, pPacketData, IncPacketSize);
 		}
 
 		/// <summary>
@@ -553,12 +553,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnConnect(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hLBSession, System.IntPtr hLBHosts, int Direction)
 		{
-			this.raise_OnConnect((object)this, ThParam, hLBSession, hLBHosts, (HNLBDirection)Direction);
+			this.raise_OnConnect(this, ThParam, hLBSession, hLBHosts, (HNLBDirection)Direction);
 		}
 
 		private void DoOnDisconnect(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hLBSession, int Direction)
 		{
-			this.raise_OnDisconnect((object)this, ThParam, hLBSession, (HNLBDirection)Direction);
+			this.raise_OnDisconnect(this, ThParam, hLBSession, (HNLBDirection)Direction);
 		}
 
 		/// <summary>
@@ -567,12 +567,12 @@ namespace dorlaTor.PSSDK
 		/// </summary>
 		private void DoOnTcpPktReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hLBSession, int Direction, int Pid, System.IntPtr hPacket, System.IntPtr pData, uint DataLength)
 		{
-			this.raise_OnTcpPktReceive((object)this, ThParam, hLBSession, (HNLBDirection)Direction, Pid, hPacket, pData, DataLength);
+			this.raise_OnTcpPktReceive(this, ThParam, hLBSession, (HNLBDirection)Direction, Pid, hPacket, pData, DataLength);
 		}
 
 		private void DoOnUdpPktReceive(System.IntPtr Param, System.IntPtr ThParam, System.IntPtr hLBHosts, int Direction, int Pid, System.IntPtr hPacket, System.IntPtr pData, uint DataLength)
 		{
-			this.raise_OnUdpPktReceive((object)this, ThParam, hLBHosts, (HNLBDirection)Direction, Pid, hPacket, pData, DataLength);
+			this.raise_OnUdpPktReceive(this, ThParam, hLBHosts, (HNLBDirection)Direction, Pid, hPacket, pData, DataLength);
 		}
 
 		/// <summary>

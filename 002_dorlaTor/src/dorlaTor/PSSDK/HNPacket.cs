@@ -265,20 +265,20 @@ namespace dorlaTor.PSSDK
 		}
 
 		/// <summary>
-		/// Copy data from external HNPacket to the current HNPacket.
+		/// Copy data from the current HNPacket to the external HNPacket.
 		/// </summary>
 		/// <param name="hPacket">
 		///		<para>The handle of the HNPacket.</para>
 		/// </param>
 		public unsafe uint CopyToPacket(IntPtr hPacket)
 		{
-			// PktCopyPacketToPacket takes the source first and the destination second. Here the
-			// external packet is the source; CopyFromPacket swaps the two arguments.
+			// PktCopyPacketToPacket takes the destination first and the source second. Here the
+			// external packet is the destination; CopyFromPacket swaps the two arguments.
 			return (uint) Module1.PktCopyPacketToPacket(hPacket.ToPointer(), hPkt);
 		}
 
 		/// <summary>
-		/// Copy data from the current HNPacket object to the external HNPacket.
+		/// Copy data from the external HNPacket to the current HNPacket object.
 		/// </summary>
 		/// <param name="hPacket">
 		///		<para>The handle of the HNPacket.</para>

@@ -15,7 +15,7 @@ namespace dorlaTor.PSSDK
             string text = string.Empty;
             // Holds the caption. It stays empty unless the code is unknown, and an empty caption
             // is replaced by the code name further down.
-            string text2 = string.Empty;
+            string caption = string.Empty;
             // Codes named directly here get a fixed text. HNERR_OK still opens a box, with "No
             // errors".
             switch (Err)
@@ -88,36 +88,33 @@ namespace dorlaTor.PSSDK
                 case PSSDKRES.HNERR_BPF_SYNTAX_ERR: text = "Syntax error"; break;
                 case PSSDKRES.HNERR_BPF_JITCOMPILE_ERR: text = "BPF jit compilation error"; break;
                 default:
-                    // Codes not matched above form a second range placed 301 above the members
-                    // listed here. For example, a code equal to HNERR_WRONG_OS + 301 shows "File
-                    // write error", and HNERR_OK + 301 shows "File read error".
-                    switch (Err - 301)
+                    // The file adapter codes after HNERR_OPEN_FILE.
+                    switch (Err)
                     {
-                        case PSSDKRES.HNERR_OK: text = "File read error"; break;
-                        case PSSDKRES.HNERR_WRONG_OS: text = "File write error"; break;
-                        case PSSDKRES.HNERR_CONFIG_NOT_DEFINED: text = "CAP file format is not recognized completely"; break;
-                        case PSSDKRES.HNERR_REG_OPEN_ERROR: text = "CAP file format version is not supported"; break;
-                        case PSSDKRES.HNERR_ADDR_ERR: text = "Wrong device type"; break;
-                        case PSSDKRES.HNERR_SIZE_ERR: text = "Packet size is greater than the buffer"; break;
-                        case PSSDKRES.HNERR_COUNT_ERR: text = "End of file reached"; break;
-                        case PSSDKRES.HNERR_DRIVER_NOT_LOADED: text = "Unknown CAP file format"; break;
-                        case PSSDKRES.HNERR_CONTROL_NOT_OPENED: text = "Incompatible mode"; break;
-                        case PSSDKRES.HNERR_ADAPTER_NOT_OPENED: text = "File size limit is reached"; break;
-                        case PSSDKRES.HNERR_ADAPTER_ALREADY_OPENED: text = "Event handler is not set"; break;
+                        case PSSDKRES.HNERR_READ_FILE: text = "File read error"; break;
+                        case PSSDKRES.HNERR_WRITE_FILE: text = "File write error"; break;
+                        case PSSDKRES.HNERR_BAD_FILE_FORMAT: text = "CAP file format is not recognized completely"; break;
+                        case PSSDKRES.HNERR_FORMAT_VER: text = "CAP file format version is not supported"; break;
+                        case PSSDKRES.HNERR_BAD_MEDIUM_TYPE: text = "Wrong device type"; break;
+                        case PSSDKRES.HNERR_BAD_PACKET_LEN: text = "Packet size is greater than the buffer"; break;
+                        case PSSDKRES.HNERR_EOF: text = "End of file reached"; break;
+                        case PSSDKRES.HNERR_UNKNOWN_FILE_FORMAT: text = "Unknown CAP file format"; break;
+                        case PSSDKRES.HNERR_INCOMPATIBLE_MODE: text = "Incompatible mode"; break;
+                        case PSSDKRES.HNERR_FILE_SIZE_LIMIT: text = "File size limit is reached"; break;
+                        case PSSDKRES.HNERR_NO_HANDLER: text = "Event handler is not set"; break;
                         // This branch alone sets a caption, so unknown codes show "Warning"
                         // instead of a numeric caption.
-                        default: text = "Unknown Error !!!"; text2 = "Warning"; break;
+                        default: text = "Unknown Error !!!"; caption = "Warning"; break;
                     }
                     break;
             }
-            // Falls back to the enum name as the caption. For a value with no enum name, such as
-            // the 301-offset range, ToString gives the number instead.
-            if (text2.Length == 0)
+            // Falls back to the enum name as the caption.
+            if (caption.Length == 0)
             {
-                text2 = Err.ToString();
+                caption = Err.ToString();
             }
             // The Asterisk icon is used for every code, including HNERR_OK.
-            MessageBox.Show(text, text2, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
     }
 }

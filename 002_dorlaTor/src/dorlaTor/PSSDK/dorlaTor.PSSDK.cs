@@ -86,15 +86,15 @@ namespace dorlaTor.PSSDK
                 case PSSDKRES.HNERR_OPEN_FILE: text = "File open error"; break;
                 case PSSDKRES.HNERR_READ_FILE: text = "File read error"; break;
                 case PSSDKRES.HNERR_WRITE_FILE: text = "File write error"; break;
-                case PSSDKRES.HNERR_UNRECOGNIZED_FORMAT: text = "CAP file format is not recognized completely"; break;
-                case PSSDKRES.HNERR_UNSUPPORTED_VERSION: text = "CAP file format version is not supported"; break;
-                case PSSDKRES.HNERR_WRONG_DEVICE_TYPE: text = "Wrong device type"; break;
-                case PSSDKRES.HNERR_PACKET_TOO_BIG: text = "Packet size is greater than the buffer"; break;
+                case PSSDKRES.HNERR_BAD_FILE_FORMAT: text = "CAP file format is not recognized completely"; break;
+                case PSSDKRES.HNERR_FORMAT_VER: text = "CAP file format version is not supported"; break;
+                case PSSDKRES.HNERR_BAD_MEDIUM_TYPE: text = "Wrong device type"; break;
+                case PSSDKRES.HNERR_BAD_PACKET_LEN: text = "Packet size is greater than the buffer"; break;
                 case PSSDKRES.HNERR_EOF: text = "End of file reached"; break;
-                case PSSDKRES.HNERR_UNKNOWN_FORMAT: text = "Unknown CAP file format"; break;
+                case PSSDKRES.HNERR_UNKNOWN_FILE_FORMAT: text = "Unknown CAP file format"; break;
                 case PSSDKRES.HNERR_INCOMPATIBLE_MODE: text = "Incompatible mode"; break;
                 case PSSDKRES.HNERR_FILE_SIZE_LIMIT: text = "File size limit is reached"; break;
-                case PSSDKRES.HNERR_EVENT_HANDLER_NOT_SET: text = "Event handler is not set"; break;
+                case PSSDKRES.HNERR_NO_HANDLER: text = "Event handler is not set"; break;
 
                 // Any value without a case lands here, including values the enum may gain later.
                 // Add a case above when a new result code is introduced, or the user only sees
